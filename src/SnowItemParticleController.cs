@@ -1,0 +1,60 @@
+using UnityEngine;
+
+public class SnowItemParticleController : MonoBehaviour 
+{
+	public ParticleSystem[] particleSystems;
+
+	private int i;
+	private bool isOn;
+	/// <summary>
+	/// Needs at least three particle systems. It restarts the 100-frame effect and clears leftover
+	/// particles.
+	/// </summary>
+	public void showAnimation()
+	{
+		gameObject.SetActive(true);
+		i = 0;
+		isOn = true;
+		particleSystems[0].Clear();
+		particleSystems[1].Clear();
+		particleSystems[2].Clear();
+	}
+
+	/// <summary>
+	/// Counts frames, not seconds. Past frame 100 the object is turned off.
+	/// </summary>
+	void Update () 
+	{
+		if (isOn == true) {
+			i++;
+			if (i > 100) {
+				gameObject.SetActive(false);
+				isOn = false;
+			}
+			else
+			{
+				// num rises from 1 to 50 by frame 50, then falls, reaching 0 at frame 100. At
+				// frame 75 it is 25.
+				int j = i;
+				int num = 0;
+				if(j > 50)
+					num = 100 - (i % 100);
+				else
+					num = (i % 100);
+
+
+				// Particle cap runs 0 to 25, half of num.
+				particleSystems[0].maxParticles = num / 2;
+				particleSystems[1].maxParticles = num / 2;
+				particleSystems[2].maxParticles = num / 2;
+
+				// Alpha peaks at 1.0 when num reaches 50. The RGB values are far above 1, which
+				// Color clamps when rendering.
+				float ff = (float)num / 50.0f;
+				particleSystems[0].startColor = new Color(255, 255, 255, ff);
+				particleSystems[1].startColor = new Color(255, 255, 255, ff);
+				particleSystems[2].startColor = new Color(255, 255, 255, ff);
+			}
+		}
+	}
+}
