@@ -40,7 +40,7 @@ public class AI : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	
-		if (GameManager.gameState > GameManager.GameState.Ready && GameManager.gameType == GameType.AI)
+		if (GameManager.gameState > GameState.StartingGame && GameManager.gameType == GameType.AI)
 		{
 			if (_myTurn)
 			{

@@ -1,12 +1,8 @@
 using UnityEngine;
 
 #region References
-using SmartLocalization;
-using Peldaro.GameService;
 
 
-using PeldaroMiddleware.GamePlayWindow;
-using I2.Loc;
 #endregion
 
 /// <summary>
@@ -74,7 +70,7 @@ public class EffectPopupManager : Peldaro.MonoBehaviour {
 			// Exits to the right, opposite to its left-side entry, then deactivates in the tween's
 			// callback.
 			PeldaroTweenManager.tweenPosition(this.PopupGo, showingTime,
-				AnimationCurveType.BounceInType, new Vector2(GameUtils.GetScreenUnit().x, 0),
+				AnimationCurveType.BounceInType2, new Vector2(GameUtils.GetScreenUnit().x, 0),
 				new EventDelegate(CallbackClosePopup));
 			break;
 		case GameItemEffectPopType.RollingPop:

@@ -396,7 +396,7 @@ public class Game : Peldaro.MonoBehaviour
                 OnClickQuickStartButton();
             } else if (PeldaroNetwork.peldaroPeer.State == Peldaro.PeerState.Logined) {
                 popupManager.showTwoButtonPopup("Do you want to quit the game?", "Okay", "Cancel", new EventDelegate(ExitGame), null);
-            } else if (PeldaroNetwork.peldaroPeer.State >= Peldaro.PeerState.StartingGame) {
+            } else if (PeldaroNetwork.peldaroPeer.State >= Peldaro.PeerState.StartedGame) {
                 OnClickGiveUpButton();
             } else {
                 Debug.LogWarning("Unhandled backward: " + PeldaroNetwork.peldaroPeer.State);
@@ -469,7 +469,7 @@ public class Game : Peldaro.MonoBehaviour
             case Peldaro.ServerConnection.GameServer:
                 if (GameManager.gameState == GameState.GameOver || GameManager.gameState == GameState.InLobby){
                     PeldaroNetwork.ConnectToLobbyServer();
-                } else if (GameManager.gameState == GameState.Playing) {
+                } else if (GameManager.gameState > GameState.StartingGame) {
                     DestroyAllByTag("Satellite");
                     DestroyAllByTag("Orbit"); 
                     Debug.LogError("Disconnected");
@@ -1579,7 +1579,7 @@ public class Game : Peldaro.MonoBehaviour
                 oppOrbitIndex: oppOrbitIndex,
                 destroyedObjects : GameManager.GetDestroyedObjects(),
                 additionalSates: additionalSates,
-                gameOverType : endGame ? GameOverType.MyFailure : (GameOverType)(-1));
+                gameOverType : endGame ? GameOverType.Failure : (GameOverType)(-1));
             GameManager.ClearDestoriedObjtects();
         }
     }

@@ -3,7 +3,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using ExitGames.Client.Photon;
 using Kernys.Bson;
 
 
@@ -622,7 +621,7 @@ public static class GameManager
 	/// Picks the orbit for the next generated satellite; initial placement and player 1 (unless ai)
 	/// skip the _nextOrbitIndex override and use the order rules below.
 	/// </summary>
-	public static int GetAvailableOrbitIndex(bool initial, bool ai)
+	public static int GetAvailableOrbitIndex(bool initial, bool ai = false)
 	{
 		if (!initial && (PeldaroNetwork.PlayerId != 1 || ai))
 		{
@@ -833,12 +832,12 @@ public static class GameManager
 	}
 
 	/// <summary>
-	/// Only acts once the state is past InGame; it reads the first satellite of whichever slot
+	/// Only acts once the state is past StartingGame; it reads the first satellite of whichever slot
 	/// MyTurnForColor selects, so that slot must not be empty here.
 	/// </summary>
 	public static void UpdateOrbitColor(GameBackgroundType bgType)
 	{
-		if (gameState > GameState.InGame)
+		if (gameState > GameState.StartingGame)
 		{
 			int orbitIndex = -1;
 			if (MyTurnForColor)

@@ -3,14 +3,10 @@ using UnityEngine;
 
 #region References
 
-using SmartLocalization;
-using PeldaroMiddleware.GamePlayWindow;
 
 using Peldaro;
-using Peldaro.GameService;
 using UnityEngine.Advertisements;
 using Kernys.Bson;
-using PeldaroMiddleware;
 #endregion
 
 /// <summary>

@@ -1,11 +1,6 @@
 using UnityEngine;
 
-using SmartLocalization;
-using Peldaro.GameService;
 
-using PeldaroMiddleware.GamePlayWindow;
-using I2.Loc;
-using PeldaroMiddleware;
 
 /// <summary>
 /// Reusable dialog with no buttons, one centred button or two buttons; callbacks run after the

@@ -2,7 +2,6 @@
 #endregion
 
 using UnityEngine;
-using UI;
 using Peldaro;
 
 public class GuestLoginGuideManager : UnityEngine.MonoBehaviour {

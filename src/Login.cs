@@ -264,7 +264,7 @@ public class Login : Peldaro.MonoBehaviour
 
         switch(type)
         {
-            case ServerConnection.LOBBY:
+            case ServerConnection.LobbyServer:
                 PeldaroNetwork.Login();
                 break;
         }

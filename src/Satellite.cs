@@ -42,7 +42,7 @@ public class Satellite : Peldaro.MonoBehaviour
 
 	CircleCollider2D _thisCollider;
 
-	GameDistanceParticleType _lastType = GameDistanceParticleType.None;
+	GameDistanceParticleType _lastType = GameDistanceParticleType.Oops;
 
 	Vector3 _expectedPos;
 	bool _expectedResult;
@@ -148,9 +148,9 @@ public class Satellite : Peldaro.MonoBehaviour
 					_thisSprite.height = _originalSpriteHeight;
 				}
 
-				// None from AddSate means the placement failed; an unbeatable ball still counts it
+				// Oops from AddSate means the placement failed; an unbeatable ball still counts it
 				// as Good.
-				bool success = (_lastType == GameDistanceParticleType.None) ? false : true;
+				bool success = (_lastType == GameDistanceParticleType.Oops) ? false : true;
 				if (!success) {
 					if (_unbeatable) {
 						Debug.Log ("OnOrbit crash but unbeatable");
