@@ -246,7 +246,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		GameObject target = GameObject.Find (targetName);
 		tweenPosition (target, duration, 0.0f, style, method, from, to, callback);
 	}
-	public static void tweenPosition(GameObject target, float duration, UITweener.Method method, Vector3 to, EventDelegate callback)
+	public static void tweenPosition(GameObject target, float duration, UITweener.Method method, Vector3 to, EventDelegate callback = null)
 	{
 		tweenPosition (target, duration, 0.0f, UITweener.Style.Once, method, target.transform.localPosition, to, callback);
 	}
@@ -344,7 +344,7 @@ public class PeldaroTweenManager : MonoBehaviour
 	{
 		tweenScale (target, duration, 0.0f, UITweener.Style.Once, method, target.transform.localScale, to, callback);
 	}
-	public static void tweenScale(GameObject target, float duration, float delay, UITweener.Method method, Vector3 to, EventDelegate callback)
+	public static void tweenScale(GameObject target, float duration, float delay, UITweener.Method method, Vector3 to, EventDelegate callback = null)
 	{
 		tweenScale (target, duration, delay, UITweener.Style.Once, method, target.transform.localScale, to, callback);
 	}
@@ -556,7 +556,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		GameObject target = GameObject.Find (targetName);
 		tweenAlpha (target, duration, delay, UITweener.Style.Once, UITweener.Method.Linear, to, callback);
 	}
-	public static void tweenAlpha(GameObject target, float duration, float delay, float to, EventDelegate callback)
+	public static void tweenAlpha(GameObject target, float duration, float delay, float to, EventDelegate callback = null)
 	{
 		tweenAlpha (target, duration, delay, UITweener.Style.Once, UITweener.Method.Linear, to, callback);
 	}
@@ -565,7 +565,7 @@ public class PeldaroTweenManager : MonoBehaviour
 	/// The curve is cleared so that method takes effect instead of a curve left by the overload
 	/// below.
 	/// </summary>
-	public static void tweenAlpha(GameObject target, float duration, float delay, UITweener.Style style, UITweener.Method method, float to, EventDelegate callback)
+	public static void tweenAlpha(GameObject target, float duration, float delay, UITweener.Style style, UITweener.Method method, float to, EventDelegate callback = null)
 	{
 		TweenAlpha tweenObj = target.GetComponent<TweenAlpha> ();
 		if (tweenObj == null)
@@ -592,7 +592,7 @@ public class PeldaroTweenManager : MonoBehaviour
 	/// <summary>
 	/// Sets the curve but leaves method untouched.
 	/// </summary>
-	public static void tweenAlpha(GameObject target, float duration, float delay, UITweener.Style style, AnimationCurveType type, float from, float to, EventDelegate callback)
+	public static void tweenAlpha(GameObject target, float duration, float delay, UITweener.Style style, AnimationCurveType type, float from, float to, EventDelegate callback = null)
 	{
 		TweenAlpha tweenObj = target.GetComponent<TweenAlpha> ();
 		if (tweenObj == null)
@@ -646,7 +646,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		tweenObj.PlayForward ();
 	}
 
-	public static void tweenColor(GameObject target, float duration, float delay, Color from, Color to, EventDelegate callback)
+	public static void tweenColor(GameObject target, float duration, float delay, Color from, Color to, EventDelegate callback = null)
 	{
 		TweenColor tweenObj = target.GetComponent<TweenColor> ();
 		if (tweenObj == null)
