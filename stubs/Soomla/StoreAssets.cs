@@ -1,0 +1,64 @@
+// Stand-in for the Soomla store's asset types (Soomla.Store): items, packs and market prices, as plain data.
+using System.Globalization;
+
+namespace Soomla.Store {
+
+	public interface IStoreAssets {
+		int GetVersion();
+		VirtualCurrency[] GetCurrencies();
+		VirtualGood[] GetGoods();
+		VirtualCurrencyPack[] GetCurrencyPacks();
+		VirtualCategory[] GetCategories();
+	}
+
+	public abstract class VirtualItem {
+		public string Name;
+		public string ItemId;
+
+		protected VirtualItem(string name, string itemId) {
+			Name = name;
+			ItemId = itemId;
+		}
+	}
+
+	public class VirtualCurrency : VirtualItem {
+		public VirtualCurrency(string name, string description, string itemId) : base(name, itemId) {}
+	}
+
+	public abstract class PurchasableVirtualItem : VirtualItem {
+		public PurchaseWithMarket PurchaseType;
+
+		protected PurchasableVirtualItem(string name, string description, string itemId, PurchaseWithMarket purchaseType)
+			: base(name, itemId) {
+			PurchaseType = purchaseType;
+		}
+	}
+
+	public class VirtualCurrencyPack : PurchasableVirtualItem {
+		public VirtualCurrencyPack(string name, string description, string itemId, int currencyAmount, string currencyItemId, PurchaseWithMarket purchaseType)
+			: base(name, description, itemId, purchaseType) {}
+	}
+
+	public class VirtualGood {}
+
+	public class VirtualCategory {}
+
+	/// <summary>Bought through the platform's market for a real-money price.</summary>
+	public class PurchaseWithMarket {
+		public MarketItem MarketItem;
+
+		public PurchaseWithMarket(string productId, double price) {
+			MarketItem = new MarketItem {
+				ProductId = productId,
+				MarketPriceAndCurrency = "$" + price.ToString("0.00", CultureInfo.InvariantCulture)
+			};
+		}
+	}
+
+	/// <summary>What the market reports for a product.</summary>
+	public class MarketItem {
+		public string ProductId;
+		public string MarketPriceAndCurrency;
+		public string MarketTitle;
+	}
+}
