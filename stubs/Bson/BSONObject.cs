@@ -1,0 +1,29 @@
+// Replaces Kernys.Bson: BSONObject, a BSON document with string keys in insertion order.
+using System.Collections.Generic;
+
+namespace Kernys.Bson
+{
+	public class BSONObject : BSONValue
+	{
+		readonly Dictionary<string, BSONValue> _map = new Dictionary<string, BSONValue>();
+		readonly List<string> _keys = new List<string>();
+
+		// Reading a missing key throws KeyNotFoundException; callers test ContainsKey first.
+		public override BSONValue this[string key]
+		{
+			get { return _map[key]; }
+			set {
+				if (!_map.ContainsKey(key)) _keys.Add(key);
+				_map[key] = value;
+			}
+		}
+
+		public int Count { get { return _map.Count; } }
+
+		public bool ContainsKey(string key) { return _map.ContainsKey(key); }
+
+		public void Add(string key, BSONValue value) { this[key] = value; }
+
+		internal IEnumerable<string> Keys { get { return _keys; } }
+	}
+}
