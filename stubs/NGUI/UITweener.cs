@@ -1,0 +1,218 @@
+// Replaces NGUI: UITweener and the tweeners the scripts drive; each frame they write the eased value.
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// After delay, runs a factor from 0 to 1 over duration (Loop: again from 0; PingPong: back and
+/// forth), eases it with method and then animationCurve when one is set, and hands it to the
+/// tweener to write. A Once tween ends by applying factor 1, disabling itself and running
+/// onFinished, whose callbacks may restart it. A zero duration makes it a timer.
+/// </summary>
+public abstract class UITweener : MonoBehaviour
+{
+	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
+	public enum Style { Once, Loop, PingPong }
+
+	public Method method = Method.Linear;
+	public Style style = Style.Once;
+	public AnimationCurve animationCurve;
+	public float delay;
+	public float duration = 1f;
+	public List<EventDelegate> onFinished = new List<EventDelegate>();
+
+	bool mStarted;
+	float mWait;
+	float mFactor;
+
+	public void AddOnFinished(EventDelegate del)
+	{
+		onFinished.Add(del);
+	}
+
+	/// <summary>Back to factor 0 (written at once); the delay counts again from the next frame.</summary>
+	public void ResetToBeginning()
+	{
+		mStarted = false;
+		mFactor = 0f;
+		Sample(0f);
+	}
+
+	public void PlayForward()
+	{
+		enabled = true;
+	}
+
+	public void Update()
+	{
+		float dt = Time.deltaTime;
+		if (!mStarted)
+		{
+			mStarted = true;
+			mWait = delay;
+			if (mWait > 0f) return;
+		}
+		else if (mWait > 0f)
+		{
+			mWait -= dt;
+			if (mWait > 1e-4f) return;
+			mWait = 0f;
+		}
+
+		mFactor += duration > 0f ? dt / duration : 1f;
+		if (style == Style.Once)
+		{
+			if (duration > 0f && mFactor < 1f - 1e-4f) { Sample(mFactor); return; }
+			mFactor = 1f;
+			Sample(1f);
+			enabled = false;
+			EventDelegate.Execute(onFinished);
+		}
+		else if (style == Style.Loop)
+		{
+			mFactor %= 1f;
+			Sample(mFactor);
+		}
+		else
+		{
+			mFactor %= 2f;
+			Sample(mFactor <= 1f ? mFactor : 2f - mFactor);
+		}
+	}
+
+	void Sample(float factor)
+	{
+		float f = factor;
+		switch (method)
+		{
+			case Method.EaseIn: f = 1f - Mathf.Cos(f * Mathf.PI * 0.5f); break;
+			case Method.EaseOut: f = Mathf.Sin(f * Mathf.PI * 0.5f); break;
+			case Method.EaseInOut: f = 0.5f - 0.5f * Mathf.Cos(f * Mathf.PI); break;
+		}
+		if (animationCurve != null) f = animationCurve.Evaluate(f);
+		OnUpdate(f);
+	}
+
+	/// <summary>Writes the value at factor f (0 = from, 1 = to; curves may go beyond).</summary>
+	protected abstract void OnUpdate(float f);
+}
+
+/// <summary>Alpha of the UIWidget or UIPanel on the object (kept here when there is none).</summary>
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	float mValue = 1f;
+
+	public float value
+	{
+		get
+		{
+			UIRect rect = GetComponent<UIRect>();
+			return rect != null ? rect.alpha : mValue;
+		}
+		set
+		{
+			mValue = value;
+			UIRect rect = GetComponent<UIRect>();
+			if (rect != null) rect.alpha = value;
+		}
+	}
+
+	protected override void OnUpdate(float f) { value = Mathf.Lerp(from, to, f); }
+}
+
+public class TweenColor : UITweener
+{
+	public Color from = Color.white;
+	public Color to = Color.white;
+
+	protected override void OnUpdate(float f)
+	{
+		UIWidget widget = GetComponent<UIWidget>();
+		if (widget != null) widget.color = Color.Lerp(from, to, f);
+	}
+}
+
+public class TweenPosition : UITweener
+{
+	public Vector3 from;
+	public Vector3 to;
+
+	protected override void OnUpdate(float f) { transform.localPosition = from * (1f - f) + to * f; }
+}
+
+public class TweenScale : UITweener
+{
+	public Vector3 from = Vector3.one;
+	public Vector3 to = Vector3.one;
+
+	protected override void OnUpdate(float f) { transform.localScale = from * (1f - f) + to * f; }
+}
+
+/// <summary>from and to are Euler angles in degrees, interpolated per axis.</summary>
+public class TweenRotation : UITweener
+{
+	public Vector3 from;
+	public Vector3 to;
+
+	protected override void OnUpdate(float f) { transform.localRotation = Quaternion.Euler(from * (1f - f) + to * f); }
+}
+
+public class TweenWidth : UITweener
+{
+	public int from = 100;
+	public int to = 100;
+
+	protected override void OnUpdate(float f)
+	{
+		UIWidget widget = GetComponent<UIWidget>();
+		if (widget != null) widget.width = Mathf.RoundToInt(from * (1f - f) + to * f);
+	}
+}
+
+public class TweenHeight : UITweener
+{
+	public int from = 100;
+	public int to = 100;
+
+	protected override void OnUpdate(float f)
+	{
+		UIWidget widget = GetComponent<UIWidget>();
+		if (widget != null) widget.height = Mathf.RoundToInt(from * (1f - f) + to * f);
+	}
+}
+
+public class TweenPanelAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	protected override void OnUpdate(float f)
+	{
+		UIPanel panel = GetComponent<UIPanel>();
+		if (panel != null) panel.alpha = Mathf.Lerp(from, to, f);
+	}
+}
+
+/// <summary>fillAmount of the UISprite on the object; on an object without one it is only a timer.</summary>
+public class TweenFillAmount : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	protected override void OnUpdate(float f)
+	{
+		UISprite sprite = GetComponent<UISprite>();
+		if (sprite != null) sprite.fillAmount = Mathf.Lerp(from, to, f);
+	}
+}
+
+/// <summary>No slider widget is used by the scripts: only the timing and onFinished take effect.</summary>
+public class TweenSliderValue : UITweener
+{
+	public float from;
+	public float to;
+
+	protected override void OnUpdate(float f) { }
+}
