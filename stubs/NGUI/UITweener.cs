@@ -21,7 +21,7 @@ public abstract class UITweener : MonoBehaviour
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	bool mStarted;
-	float mWait;
+	float mStartTime;
 	float mFactor;
 
 	public void AddOnFinished(EventDelegate del)
@@ -29,7 +29,7 @@ public abstract class UITweener : MonoBehaviour
 		onFinished.Add(del);
 	}
 
-	/// <summary>Back to factor 0 (written at once); the delay counts again from the next frame.</summary>
+	/// <summary>Back to factor 0 (written at once); the delay counts again from the next start.</summary>
 	public void ResetToBeginning()
 	{
 		mStarted = false;
@@ -37,28 +37,26 @@ public abstract class UITweener : MonoBehaviour
 		Sample(0f);
 	}
 
+	/// <summary>Enables the tween; after a reset, the delay counts from now. It moves from the next Update.</summary>
 	public void PlayForward()
 	{
 		enabled = true;
+		Begin();
+	}
+
+	void Begin()
+	{
+		if (mStarted) return;
+		mStarted = true;
+		mStartTime = Time.time + delay;
 	}
 
 	public void Update()
 	{
-		float dt = Time.deltaTime;
-		if (!mStarted)
-		{
-			mStarted = true;
-			mWait = delay;
-			if (mWait > 0f) return;
-		}
-		else if (mWait > 0f)
-		{
-			mWait -= dt;
-			if (mWait > 1e-4f) return;
-			mWait = 0f;
-		}
+		Begin();
+		if (Time.time < mStartTime - 1e-4f) return;
 
-		mFactor += duration > 0f ? dt / duration : 1f;
+		mFactor += duration > 0f ? Time.deltaTime / duration : 1f;
 		if (style == Style.Once)
 		{
 			if (duration > 0f && mFactor < 1f - 1e-4f) { Sample(mFactor); return; }
