@@ -1,6 +1,8 @@
 // Stand-in for the Soomla store (Soomla.Store): store events, catalog lookup and a market that never takes payment.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Soomla.Store {
 
@@ -52,11 +54,13 @@ namespace Soomla.Store {
 	}
 
 	public static class StoreInventory {
-		/// <summary>No payment is ever taken: the market answers that the purchase was cancelled.</summary>
+		/// <summary>No payment is ever taken: on the next frame the market answers that the purchase was cancelled.</summary>
 		public static void BuyItem(string itemId) {
 			PurchasableVirtualItem item = StoreInfo.Find(pack => pack.ItemId == itemId);
 			if (item != null) {
-				StoreEvents.OnMarketPurchaseCancelled(item);
+				GameObject market = new GameObject("SoomlaMarket");
+				Object.DontDestroyOnLoad(market);
+				market.AddComponent<MarketCancel>().item = item;
 			}
 		}
 
@@ -69,6 +73,16 @@ namespace Soomla.Store {
 					{"purchaseToken", "token-" + orderId}
 				});
 			}
+		}
+	}
+
+	/// <summary>The market's answer to BuyItem, raised a frame later as a real market UI would.</summary>
+	class MarketCancel : MonoBehaviour {
+		public PurchasableVirtualItem item;
+
+		void Update() {
+			Destroy(gameObject);
+			StoreEvents.OnMarketPurchaseCancelled(item);
 		}
 	}
 }
