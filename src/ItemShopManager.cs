@@ -108,7 +108,7 @@ public class ItemShopManager : PopupManager {
 		});
 
 		testItems.Add(new Dictionary<string, string>() {
-			{"productId", "plus_time_80"},
+			{"productId", "plus_time_10_40"},
 			{"displayName", "Time x 80"},
 			{"spriteName", "ic_shop_time"}
 		});
@@ -132,7 +132,7 @@ public class ItemShopManager : PopupManager {
 		});
 
 		testItems.Add(new Dictionary<string, string>() {
-			{"productId", "plus_time_200"},
+			{"productId", "plus_time_10_100"},
 			{"displayName", "Time x 200"},
 			{"spriteName", "ic_shop_time"}
 		});
