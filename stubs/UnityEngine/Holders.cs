@@ -95,7 +95,7 @@ namespace UnityEngine
 
 	public class AnimationCurve
 	{
-		public Keyframe[] keys;
+		readonly Keyframe[] keys;
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
 
 		/// <summary>Cubic Hermite between the keys from their tangents, clamped outside the keys.</summary>

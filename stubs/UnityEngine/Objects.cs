@@ -41,7 +41,6 @@ namespace UnityEngine
 
 		/// <summary>Deep copy of a GameObject (or of a component's GameObject), as a root scene object.</summary>
 		public static Object Instantiate(Object original) { return Host.Clone(original); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Host.Clone(original); }
 
 		/// <summary>Components of the type on active scene objects.</summary>
 		public static Object[] FindObjectsOfType(Type type)
@@ -72,10 +71,6 @@ namespace UnityEngine
 			tr = new Transform();
 			Attach(tr);
 			Host.objects.Add(this);
-		}
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (var t in components) AddComponent(t);
 		}
 
 		public Transform transform { get { return tr; } }
@@ -163,7 +158,7 @@ namespace UnityEngine
 			var parts = name.TrimStart('/').Split('/');
 			foreach (var go in Host.objects)
 			{
-				if (!go.InScene || !go.activeInHierarchy || go.name != parts[parts.Length - 1]) continue;
+				if (go.name != parts[parts.Length - 1] || !go.InScene || !go.activeInHierarchy) continue;
 				var t = go.tr;
 				int i = parts.Length - 2;
 				for (; i >= 0; i--)

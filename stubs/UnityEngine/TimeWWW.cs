@@ -14,7 +14,7 @@ namespace UnityEngine
 		/// <summary>Seconds since start-up, at the beginning of this frame.</summary>
 		public static float time { get { return (float)now; } }
 		public static float deltaTime { get; internal set; }
-		public static int frameCount { get; internal set; }
+		internal static int frameCount;
 	}
 
 	/// <summary>Starts downloading when constructed; a coroutine that yields it resumes once it is done.</summary>
@@ -27,7 +27,6 @@ namespace UnityEngine
 
 		public WWW(string url)
 		{
-			this.url = url;
 			if (url.StartsWith("file://"))
 			{
 				try { data = File.ReadAllBytes(url.Substring(7)); }
@@ -51,11 +50,10 @@ namespace UnityEngine
 			done = true;
 		}
 
-		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		/// <summary>Null on success.</summary>
 		public string error { get { return done ? err : null; } }
-		public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
+		byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
 		public string text { get { return new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF'); } }
 		public Texture2D texture { get { return new Texture2D(2, 2) { data = bytes }; } }
 

@@ -31,9 +31,9 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		/// <summary>Product of the scales up the hierarchy (no skew).</summary>
-		public Vector3 lossyScale { get { return p == null ? ls : Vector3.Scale(p.lossyScale, ls); } }
+		internal Vector3 lossyScale { get { return p == null ? ls : Vector3.Scale(p.lossyScale, ls); } }
 
-		public Transform root { get { var t = this; while (t.p != null) t = t.p; return t; } }
+		internal Transform root { get { var t = this; while (t.p != null) t = t.p; return t; } }
 
 		/// <summary>Setting keeps the world position, rotation and scale.</summary>
 		public Transform parent { get { return p; } set { SetParent(value, true); } }
@@ -65,7 +65,7 @@ namespace UnityEngine
 			if (p != null) p.children.Add(this);
 		}
 
-		public Vector3 TransformPoint(Vector3 v)
+		internal Vector3 TransformPoint(Vector3 v)
 		{
 			var local = lp + lr * Vector3.Scale(ls, v);
 			return p == null ? local : p.TransformPoint(local);
