@@ -89,39 +89,48 @@ namespace GameServer
 
 		static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
 
+		// A request missing a field, or with a field of another kind, gets ERROR -3.
 		public void Handle(Session s, BSONObject req)
 		{
 			lock (_lock) {
 				if (_disposed) return;
 				if (!_sessions.Contains(s)) _sessions.Add(s);
-				string cmd = (string)req["cmd"];
-				Console.WriteLine("server: " + (s.User == null ? "-" : s.User.Name) + " " + cmd);
-				if (cmd == "LOGIN") { Login(s, req); return; }
-				if (cmd == "JOIN") { Join(s, req); return; }
-				if (s.User == null) { Error(s, -4); return; }
-				switch (cmd) {
-				case "QUICKSTART": QuickStart(s); break;
-				case "CANCELGAME": s.Searching = false; Reply(s, Doc("CANCELGAME")); break;
-				case "INVITE": Invite(s, (int)req["userId"]); break;
-				case "ACCEPT": Accept(s, (string)req["prepareKey"], (bool)req["accept"]); break;
-				case "CANCELINVITE": CancelInvite(s, (string)req["prepareKey"]); break;
-				case "BUYITEM": BuyItem(s, (string)req["productId"], (string)req["orderId"]); break;
-				case "WATCHAD": WatchAd(s, (string)req["itemCode"]); break;
-				case "SYNCTIME": var t = Doc("SYNCTIME"); t["serverTime"] = Now(); Reply(s, t); break;
-				case "SYNCTIMEACK": s.Rtt = Now() - (long)req["serverTime"]; break;
-				default:
-					if (s.Room == null || s.Room.Finished) { Error(s, s.Room == null ? -3 : -200); return; }
-					switch (cmd) {
-					case "STARTGAME": StartGame(s, req); break;
-					case "STARTTURN": StartTurn(s); break;
-					case "CHANGETURN": if (req.ContainsKey("ai")) ChangeAITurn(s, req); else ChangeTurn(s, req); break;
-					case "USEITEM": UseItem(s, req); break;
-					case "ADDSATE": s.Room.Sates.Add(req); break;
-					case "GAMEOVER": GameOver(s, (int)req["type"]); break;
-					default: Error(s, -2); break;
-					}
-					break;
+				try {
+					Handle(s, (string)req["cmd"], req);
+				} catch (Exception e) when (e is KeyNotFoundException || e is InvalidCastException) {
+					Error(s, -3);
 				}
+			}
+		}
+
+		void Handle(Session s, string cmd, BSONObject req)
+		{
+			Console.WriteLine("server: " + (s.User == null ? "-" : s.User.Name) + " " + cmd);
+			if (cmd == "LOGIN") { Login(s, req); return; }
+			if (cmd == "JOIN") { Join(s, req); return; }
+			if (s.User == null) { Error(s, -4); return; }
+			switch (cmd) {
+			case "QUICKSTART": QuickStart(s); break;
+			case "CANCELGAME": s.Searching = false; Reply(s, Doc("CANCELGAME")); break;
+			case "INVITE": Invite(s, (int)req["userId"]); break;
+			case "ACCEPT": Accept(s, (string)req["prepareKey"], (bool)req["accept"]); break;
+			case "CANCELINVITE": CancelInvite(s, (string)req["prepareKey"]); break;
+			case "BUYITEM": BuyItem(s, (string)req["productId"], (string)req["orderId"]); break;
+			case "WATCHAD": WatchAd(s, (string)req["itemCode"]); break;
+			case "SYNCTIME": var t = Doc("SYNCTIME"); t["serverTime"] = Now(); Reply(s, t); break;
+			case "SYNCTIMEACK": s.Rtt = Now() - (long)req["serverTime"]; break;
+			default:
+				if (s.Room == null || s.Room.Finished) { Error(s, s.Room == null ? -3 : -200); return; }
+				switch (cmd) {
+				case "STARTGAME": StartGame(s, req); break;
+				case "STARTTURN": StartTurn(s); break;
+				case "CHANGETURN": if (req.ContainsKey("ai")) ChangeAITurn(s, req); else ChangeTurn(s, req); break;
+				case "USEITEM": UseItem(s, req); break;
+				case "ADDSATE": s.Room.Sates.Add(req); break;
+				case "GAMEOVER": GameOver(s, (int)req["type"]); break;
+				default: Error(s, -2); break;
+				}
+				break;
 			}
 		}
 

@@ -141,7 +141,7 @@ namespace GameServer
 					ssl.Write(body);
 					ssl.Flush();
 				}
-			} catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException || e is ObjectDisposedException) {
+			} catch (Exception e) when (e is IOException || e is SocketException || e is InvalidOperationException || e is System.Security.Authentication.AuthenticationException) {
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace GameServer
 					var doc = SimpleBSON.Load(reader.ReadBytes(length));
 					_lobby.Handle(session, doc);
 				}
-			} catch (Exception e) when (e is IOException || e is EndOfStreamException || e is ObjectDisposedException) {
+			} catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is FormatException) {
 			} finally {
 				session.Close();
 				_lobby.Drop(session);
