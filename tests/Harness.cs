@@ -1,0 +1,114 @@
+// Test harness: the stand-in server in-process on free loopback ports, and the player's own Session
+// (its scenes, options and commands) stepped frame by frame without sleeping.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using GameServer;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Harness
+{
+	/// <summary>The certificate the servers share and the player trusts (tests.runsettings sets SSL_CERT_FILE).</summary>
+	public static readonly string CertFile = Environment.GetEnvironmentVariable("SSL_CERT_FILE");
+	static readonly LogWriter log = new LogWriter();
+
+	static Harness()
+	{
+		Console.SetOut(log);
+	}
+
+	/// <summary>A server with the computer joining at once, unless configure says otherwise.</summary>
+	public static StandInServer Server(Action<ServerOptions> configure = null)
+	{
+		var options = new ServerOptions { CertFile = CertFile, AiWait = 0 };
+		if (configure != null) configure(options);
+		return StandInServer.Start(options);
+	}
+
+	/// <summary>A fresh data folder: a new device.</summary>
+	public static string NewData()
+	{
+		return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"))).FullName;
+	}
+
+	/// <summary>Starts the player (scene Login) against the server, as the start command does.</summary>
+	public static void Player(StandInServer server, string data = null, params string[] args)
+	{
+		// The network layer is static, as in the game: the last test's connection goes first.
+		PeldaroNetwork.Disconnect();
+		PeldaroNetwork.Reconnecting = false;
+		var all = new List<string> { "--master", "127.0.0.1:" + server.HttpsPort, "--data", data ?? NewData() };
+		all.AddRange(args);
+		log.Clear();
+		Session.Start(all.ToArray());
+	}
+
+	/// <summary>A player command (wait, tap, key, show), frames stepped without sleeping.</summary>
+	public static void Do(string command)
+	{
+		Session.Execute(command, false);
+	}
+
+	/// <summary>Steps frames, giving the network a moment between them, until the condition holds.</summary>
+	public static bool Until(Func<bool> condition, double seconds = 30)
+	{
+		var end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!condition()) {
+			if (DateTime.UtcNow > end) return false;
+			Do("wait 0.0167");
+			Thread.Sleep(1);
+		}
+		return true;
+	}
+
+	/// <summary>Login scene through to the lobby, logged in.</summary>
+	public static bool Lobby()
+	{
+		return Until(() => GameObject.Find("Game") != null && GameManager.gameState == GameState.InLobby
+			&& PeldaroNetwork.peldaroPeer.State == Peldaro.PeerState.Logined);
+	}
+
+	/// <summary>Quick start from the lobby until the match has begun (my turn or the opponent's).</summary>
+	public static bool Match()
+	{
+		Do("tap QuickStartButton");
+		return Until(() => GameManager.gameState == GameState.MyTurn || GameManager.gameState == GameState.OppTurn);
+	}
+
+	/// <summary>Shoots on each of my turns until the game over popup shows.</summary>
+	public static bool PlayToGameOver(double seconds = 120)
+	{
+		return Until(() => {
+			if (GameManager.gameState == GameState.MyTurn) Do("tap ShootButton");
+			return GameObject.Find("GameOverPopup") != null;
+		}, seconds);
+	}
+
+	public static string Text(string name)
+	{
+		var go = GameObject.Find(name);
+		return go == null ? null : go.GetComponent<UILabel>().text;
+	}
+
+	public static bool Logged(string fragment)
+	{
+		return log.Text.Contains(fragment);
+	}
+
+	public static string Output { get { return log.Text; } }
+
+	/// <summary>Keeps what the player and the server print since the player started.</summary>
+	sealed class LogWriter : TextWriter
+	{
+		readonly StringBuilder text = new StringBuilder();
+		public override Encoding Encoding { get { return Encoding.UTF8; } }
+		public override void Write(char value) { lock (text) text.Append(value); }
+		public override void Write(string value) { lock (text) text.Append(value); }
+		public string Text { get { lock (text) return text.ToString(); } }
+		public void Clear() { lock (text) text.Clear(); }
+	}
+}
