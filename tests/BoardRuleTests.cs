@@ -9,13 +9,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static GameDistanceParticleType;
 
-public class BoardRuleTests : IDisposable
+public class BoardRuleTests
 {
 	const float R = 250;
 	const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-	// Matches and hand-made boards leave GameManager's statics behind; the next Game.Start reads them.
-	public void Dispose() => GameManager.Initialize();
 
 	static Game Lobby(GameServer.StandInServer server)
 	{

@@ -41,6 +41,8 @@ public static class Harness
 		// The network layer is static, as in the game: the last test's connection goes first.
 		PeldaroNetwork.Disconnect();
 		PeldaroNetwork.Reconnecting = false;
+		// So is GameManager: a match the last test left unfinished must not reach this lobby.
+		GameManager.Initialize();
 		var all = new List<string> { "--master", "127.0.0.1:" + server.HttpsPort, "--data", data ?? NewData() };
 		all.AddRange(args);
 		log.Clear();

@@ -7,11 +7,8 @@ using UnityEngine;
 using Xunit;
 using static GameItemTypes;
 
-public class ItemTests : IDisposable
+public class ItemTests
 {
-	// A match left running would break the next Game.Start (it reads GameManager's statics).
-	public void Dispose() => GameManager.Initialize();
-
 	static Game game;
 
 	// Server items are taken off as they come, so only the test's own items (900 on) are ever picked up.

@@ -5,11 +5,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class MatchTests : IDisposable
+public class MatchTests
 {
-	// A match left running would break the next Game.Start (it reads GameManager's statics).
-	public void Dispose() => GameManager.Initialize();
-
 	[Fact]
 	public void PlaysTheComputerToGameOverAndBackToTheLobby()
 	{
