@@ -213,11 +213,6 @@ public static class Scenes
 
 		var popups = Add<LobbyPopupManager>(root, "Popups");
 		popups.generalPopupManager = GeneralPopup(popups.gameObject);
-
-		// The reconnect popup: inactive, no script of this project opens it.
-		GameObject body;
-		var reconnect = Popup<ReconnectManager>(root, "ReconnectPopup", out body);
-		reconnect.statusLabel = Label(body, "ReconnectStatusLabel");
 	}
 
 	// ---- scene "Game" ----
@@ -400,6 +395,11 @@ public static class Scenes
 		var market = p.marketPopup = Popup<MarketPopupManager>(pgo, "MarketPopup", out body);
 		Button(body, "MarketGoButton", On(market.GoToAppStore));
 		Button(body, "MarketCloseButton", On(market.closePopup));
+
+		// The reconnect popup: inactive, no script of this project opens it. It lives beside the
+		// lobby: in the Login scene a login always moves on to this scene and would end it.
+		var reconnect = Popup<ReconnectManager>(pgo, "ReconnectPopup", out body);
+		reconnect.statusLabel = Label(body, "ReconnectStatusLabel");
 
 		p.popups = new PopupManager[] { p.generalPopupManager, over, re, shop, share, tutorial, congrats, market };
 	}
