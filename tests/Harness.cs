@@ -70,8 +70,9 @@ public static class Harness
 	/// <summary>Login scene through to the lobby, logged in.</summary>
 	public static bool Lobby()
 	{
+		// The version label is set by Game.Start: the lobby is up, not only its scene loaded.
 		return Until(() => GameObject.Find("Game") != null && GameManager.gameState == GameState.InLobby
-			&& PeldaroNetwork.peldaroPeer.State == Peldaro.PeerState.Logined);
+			&& PeldaroNetwork.peldaroPeer.State == Peldaro.PeerState.Logined && !string.IsNullOrEmpty(Text("VersionLabel")));
 	}
 
 	/// <summary>Quick start from the lobby until the match has begun (my turn or the opponent's).</summary>

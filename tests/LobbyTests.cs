@@ -5,12 +5,6 @@ using Xunit;
 
 public class LobbyTests
 {
-	// Harness.Lobby can hold a frame before Game.Start has run (a game state left by an earlier test).
-	static bool Lobby()
-	{
-		return Harness.Lobby() && Harness.Until(() => Harness.Text("VersionLabel") == "v0.3.9");
-	}
-
 	static PeerState State { get { return PeldaroNetwork.peldaroPeer.State; } }
 
 	static string SoundSprite()
@@ -25,7 +19,7 @@ public class LobbyTests
 			var data = Harness.NewData();
 			try {
 				Harness.Player(server, data, "--phase", "Alpha");
-				Assert.True(Lobby(), Harness.Output);
+				Assert.True(Harness.Lobby(), Harness.Output);
 				Assert.Equal("v0.3.9", Harness.Text("VersionLabel"));
 				Assert.Equal("Alpha", Harness.Text("BuildPhaseLabel"));
 				Assert.NotNull(GameObject.Find("TutorialPopup"));
@@ -35,7 +29,7 @@ public class LobbyTests
 				Assert.Equal("btn_sound_off", SoundSprite());
 
 				Harness.Player(server, data, "--phase", "Production");
-				Assert.True(Lobby(), Harness.Output);
+				Assert.True(Harness.Lobby(), Harness.Output);
 				Assert.Equal("", Harness.Text("BuildPhaseLabel"));
 				Assert.Null(GameObject.Find("TutorialPopup"));
 				Assert.Equal(0f, AudioListener.volume);
@@ -54,7 +48,7 @@ public class LobbyTests
 	{
 		using (var server = Harness.Server(o => o.AiWait = 60)) {
 			Harness.Player(server);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.False(PeldaroNetwork.CancelGame());
 			Harness.Do("tap QuickStartButton");
 			Assert.Equal("Searching...", Harness.Text("LobbyStatusLabel"));
@@ -77,7 +71,7 @@ public class LobbyTests
 	{
 		using (var server = Harness.Server(o => o.AiWait = 1)) {
 			Harness.Player(server);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.NotNull(GameObject.Find("TutorialPopup"));
 			Harness.Do("key escape");
 			Harness.Do("wait 0.6");
@@ -101,7 +95,7 @@ public class LobbyTests
 			Assert.True(Harness.Until(() => GameObject.Find("GameOverPopup") != null), Harness.Output);
 
 			Harness.Do("key escape");
-			Assert.True(Harness.Until(() => GameObject.Find("GameOverPopup") == null) && Lobby(), Harness.Output);
+			Assert.True(Harness.Until(() => GameObject.Find("GameOverPopup") == null) && Harness.Lobby(), Harness.Output);
 			Harness.Do("key escape");
 			Harness.Do("wait 0.1");
 			Assert.Equal("Do you want to quit the game?", Harness.Text("PopupBodyLabel"));

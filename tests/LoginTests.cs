@@ -10,12 +10,6 @@ using Xunit;
 
 public class LoginTests
 {
-	// Harness.Lobby can hold a frame before Game.Start has run (a game state left by an earlier test).
-	static bool Lobby()
-	{
-		return Harness.Lobby() && Harness.Until(() => Harness.Text("VersionLabel") == "v0.3.9");
-	}
-
 	static string Figures()
 	{
 		return Harness.Text("RankLabel") + "/" + Harness.Text("WonCountLabel") + "/" + Harness.Text("CoinCountLabel");
@@ -28,7 +22,7 @@ public class LoginTests
 			var data = Harness.NewData();
 			var otherData = Harness.NewData();
 			Harness.Player(server, data);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.Equal("1/0/0", Figures());
 			var guest = PeldaroNetwork.metaKey;
 			var id = PeldaroNetwork.userId;
@@ -52,14 +46,14 @@ public class LoginTests
 			Assert.True(coins >= 10);
 
 			Harness.Player(server, data);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.Equal(guest, PeldaroNetwork.metaKey);
 			Assert.Equal(id, PeldaroNetwork.userId);
 			Assert.Equal(name, PeldaroNetwork.userName);
 			Assert.Equal("1/1/" + coins.ToString("#,##0"), Figures());
 
 			Harness.Player(server, otherData);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.Equal("2/0/0", Figures());
 		}
 	}
@@ -111,7 +105,7 @@ public class LoginTests
 			Harness.Do("wait 1");
 			Assert.Null(GameObject.Find("Game"));
 			Harness.Do("tap PopupButtonCenter");
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 		}
 
 		using (var server = Harness.Server(o => o.Notice = "Down at noon")) {

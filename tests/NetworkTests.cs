@@ -5,23 +5,11 @@ using Peldaro;
 using UnityEngine;
 using Xunit;
 
-public class NetworkTests : IDisposable
+public class NetworkTests
 {
-	// Harness.Lobby can hold a frame before Game.Start has run (a game state left by an earlier test).
-	static bool Lobby()
-	{
-		return Harness.Lobby() && Harness.Until(() => Harness.Text("VersionLabel") == "v0.3.9");
-	}
-
 	static ReconnectManager ReconnectPopup()
 	{
 		return Host.SceneObjects().Single(o => o.name == "ReconnectPopup").GetComponent<ReconnectManager>();
-	}
-
-	// The next player start stands for a new process: no match state left behind.
-	public void Dispose()
-	{
-		GameManager.Initialize();
 	}
 
 	[Fact]
@@ -29,7 +17,7 @@ public class NetworkTests : IDisposable
 	{
 		using (var server = Harness.Server()) {
 			Harness.Player(server);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			var popup = ReconnectPopup();
 			int finished = 0;
 			popup.showPopup(2000, 0, () => finished++);
@@ -43,7 +31,7 @@ public class NetworkTests : IDisposable
 			Assert.Equal(0, finished);
 
 			// Disconnected from the lobby (in a match): reconnects, Game logs in, the popup closes.
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.True(Harness.Match(), Harness.Output);
 			popup = ReconnectPopup();
 			Assert.Equal("", popup.statusLabel.text);
@@ -63,14 +51,14 @@ public class NetworkTests : IDisposable
 	{
 		var gone = Harness.Server();
 		Harness.Player(gone);
-		Assert.True(Lobby(), Harness.Output);
+		Assert.True(Harness.Lobby(), Harness.Output);
 		gone.Dispose();
 		Assert.True(Harness.Until(() => GameObject.Find("Login") != null), Harness.Output);
 		Assert.Contains("MoveToLogin: False", Harness.Output);
 
 		using (var server = Harness.Server()) {
 			Harness.Player(server);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.True(Harness.Match(), Harness.Output);
 			Assert.Contains("OnDisconnected: LobbyServer", Harness.Output);
 			Assert.DoesNotContain("MoveToLogin", Harness.Output);
@@ -82,7 +70,7 @@ public class NetworkTests : IDisposable
 	{
 		using (var server = Harness.Server(o => o.AiWait = 1)) {
 			Harness.Player(server);
-			Assert.True(Lobby(), Harness.Output);
+			Assert.True(Harness.Lobby(), Harness.Output);
 			var game = GameObject.Find("Game");
 			Harness.Do("tap QuickStartButton");
 			var error = new BSONObject();
