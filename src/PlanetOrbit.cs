@@ -125,7 +125,7 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 		{
 			// Sync eases from the local rotation to the received angle at a constant angular
 			// speed, then hands running time over to the received value.
-			if (_thisTransform.localRotation != _to) {
+			if (Quaternion.Angle(_thisTransform.localRotation, _to) > 0f) {
 				var distCovered = (Time.time - _syncStartedAt) * _syncSpeed; // 이동한 거리
 				// Fraction of the rotation done. If _from equals _to, _syncAngle is 0 and this is
 				// NaN, which is why the NaN check below exists.
