@@ -2,6 +2,7 @@
 // (its scenes, options and commands) stepped frame by frame without sleeping.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -113,5 +114,54 @@ public static class Harness
 		public override void Write(string value) { lock (text) text.Append(value); }
 		public string Text { get { lock (text) return text.ToString(); } }
 		public void Clear() { lock (text) text.Clear(); }
+	}
+}
+
+/// <summary>Another player: the player program in a child process, fed commands on its input.</summary>
+public sealed class OtherPlayer : IDisposable
+{
+	readonly Process process;
+	readonly StringBuilder output = new StringBuilder();
+
+	public OtherPlayer(StandInServer server, string data = null)
+	{
+		var info = new ProcessStartInfo("dotnet") {
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+		foreach (var a in new[] { "--master", "127.0.0.1:" + server.HttpsPort, "--data", data ?? Harness.NewData() }) info.ArgumentList.Add(a);
+		info.Environment["SSL_CERT_FILE"] = Harness.CertFile;
+		process = Process.Start(info);
+		DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+		process.OutputDataReceived += keep;
+		process.ErrorDataReceived += keep;
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+	}
+
+	public string Output { get { lock (output) return output.ToString(); } }
+
+	public int Mark { get { return Output.Length; } }
+
+	public bool Has(string fragment, int from = 0) { return Output.IndexOf(fragment, from, StringComparison.Ordinal) >= 0; }
+
+	/// <summary>Waits (not stepping this process's player) until the output holds the fragment.</summary>
+	public bool Until(string fragment)
+	{
+		var end = DateTime.UtcNow.AddSeconds(30);
+		while (!Has(fragment) && DateTime.UtcNow < end) Thread.Sleep(10);
+		return Has(fragment);
+	}
+
+	public void Do(string command)
+	{
+		if (!process.HasExited) process.StandardInput.WriteLine(command);
+	}
+
+	public void Dispose()
+	{
+		if (!process.HasExited) {
+			Do("quit");
+			if (!process.WaitForExit(5000)) process.Kill();
+		}
 	}
 }

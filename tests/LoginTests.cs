@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -55,41 +51,6 @@ public class LoginTests
 			Harness.Player(server, otherData);
 			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.Equal("2/0/0", Figures());
-		}
-	}
-
-	/// <summary>The player program in its own process, fed commands on its input.</summary>
-	sealed class OtherPlayer : IDisposable
-	{
-		readonly Process process;
-		readonly StringBuilder output = new StringBuilder();
-
-		public OtherPlayer(GameServer.StandInServer server, string data)
-		{
-			var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--master", "127.0.0.1:" + server.HttpsPort, "--data", data })
-				info.ArgumentList.Add(a);
-			process = Process.Start(info);
-			process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-			process.BeginOutputReadLine();
-		}
-
-		public string Output { get { lock (output) return output.ToString(); } }
-
-		public void Do(string command) { process.StandardInput.WriteLine(command); }
-
-		public bool Until(string logged)
-		{
-			var end = DateTime.UtcNow.AddSeconds(30);
-			while (!Output.Contains(logged) && DateTime.UtcNow < end) Thread.Sleep(10);
-			return Output.Contains(logged);
-		}
-
-		public void Dispose()
-		{
-			if (!process.HasExited) process.Kill();
-			process.WaitForExit();
-			process.Dispose();
 		}
 	}
 

@@ -2,10 +2,8 @@ using Peldaro;
 using UnityEngine;
 using Xunit;
 
-public class RematchTests : System.IDisposable
+public class RematchTests
 {
-	public void Dispose() { GameManager.Initialize(); }
-
 	static bool InMatch()
 	{
 		return GameManager.gameState == GameState.MyTurn || GameManager.gameState == GameState.OppTurn;

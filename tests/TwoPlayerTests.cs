@@ -1,51 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
-
-/// <summary>A second player: the player program in a child process, fed commands on its input.</summary>
-sealed class OtherPlayer : IDisposable
-{
-	readonly Process process;
-	readonly StringBuilder output = new StringBuilder();
-
-	public OtherPlayer(GameServer.StandInServer server)
-	{
-		var info = new ProcessStartInfo("dotnet") {
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-		info.ArgumentList.Add(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../player/bin/Debug/net10.0/Player.dll")));
-		foreach (var a in new[] { "--master", "127.0.0.1:" + server.HttpsPort, "--data", Harness.NewData() }) info.ArgumentList.Add(a);
-		info.Environment["SSL_CERT_FILE"] = Harness.CertFile;
-		process = Process.Start(info);
-		DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-		process.OutputDataReceived += keep;
-		process.ErrorDataReceived += keep;
-		process.BeginOutputReadLine();
-		process.BeginErrorReadLine();
-	}
-
-	public string Output { get { lock (output) return output.ToString(); } }
-
-	public int Mark { get { return Output.Length; } }
-
-	public bool Has(string fragment, int from = 0) { return Output.IndexOf(fragment, from, StringComparison.Ordinal) >= 0; }
-
-	public void Do(string command)
-	{
-		if (!process.HasExited) process.StandardInput.WriteLine(command);
-	}
-
-	public void Dispose()
-	{
-		if (!process.HasExited) {
-			Do("quit");
-			if (!process.WaitForExit(5000)) process.Kill();
-		}
-	}
-}
 
 /// <summary>The in-process player stepped in real time (60 fps), as the other player runs.</summary>
 static class Live
@@ -94,11 +50,8 @@ static class Live
 	}
 }
 
-public class TwoPlayerTests : IDisposable
+public class TwoPlayerTests
 {
-	// The engine is static: no match is left behind for the next test's Game.Start.
-	public void Dispose() { GameManager.Initialize(); }
-
 	[Fact]
 	public void TwoPlayersPlayAMatchToOppositeResults()
 	{
