@@ -17,7 +17,7 @@ namespace UnityEngine
 		internal static int suspended;
 		internal static string pendingLevel;
 		internal static readonly HashSet<KeyCode> pressedKeys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
-		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly List<Object> pendingDestroy = new List<Object>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
 		static string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin");
@@ -35,28 +35,21 @@ namespace UnityEngine
 		/// <summary>build creates the scene's objects (Awake runs once it has returned).</summary>
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
-		/// <summary>Loads now: every scene object not kept by DontDestroyOnLoad goes, build runs, then Awake/OnEnable.</summary>
+		/// <summary>Loads now: every scene object not kept by DontDestroyOnLoad goes, build runs, then Awake.</summary>
 		public static void LoadScene(string name)
 		{
 			pendingLevel = null;
-			Action build;
-			if (!scenes.TryGetValue(name, out build))
-			{
-				Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
-				return;
-			}
 			foreach (var go in objects.ToArray())
 				if (!go.destroyed && go.transform.parent == null && !go.asset && !go.keep) DestroyNow(go);
 			Purge();
 			suspended++;
-			try { build(); }
+			try { scenes[name](); }
 			finally { suspended--; }
-			Application.loadedLevelName = name;
 			foreach (var go in objects.ToArray())
 				if (go.transform.parent == null) SyncTree(go);
 		}
 
-		/// <summary>One frame: time, Start, Update, coroutines, LateUpdate, end-of-frame destroys, level load.</summary>
+		/// <summary>One frame: time, Start, Update, coroutines, end-of-frame destroys, level load.</summary>
 		public static void Step(float deltaTime)
 		{
 			Time.deltaTime = deltaTime;
@@ -70,22 +63,17 @@ namespace UnityEngine
 			{
 				if (!b.isOn || b.started || b.destroyed) continue;
 				b.started = true;
-				var r = Call(b, "Start") as IEnumerator;
-				if (r != null && b is MonoBehaviour mb) mb.StartCoroutine(r);
+				Call(b, "Start");
 			}
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && b.started && !b.destroyed) Call(b, "Update");
 			foreach (var co in coroutines.ToArray())
 				if (!co.done && Time.frameCount > co.frame && Time.time >= co.resumeAt && (co.www == null || co.www.isDone)) Advance(co);
-			foreach (var b in behaviours.ToArray())
-				if (b.isOn && b.started && !b.destroyed) Call(b, "LateUpdate");
 
-			foreach (var d in pendingDestroy.ToArray())
-				if (d.Value <= Time.time)
-				{
-					pendingDestroy.Remove(d);
-					if (d.Key) DestroyNow(d.Key);
-				}
+			var due = pendingDestroy.ToArray();
+			pendingDestroy.Clear();
+			foreach (var d in due)
+				if (d) DestroyNow(d);
 			Purge();
 			if (pendingLevel != null) LoadScene(pendingLevel);
 		}
@@ -125,7 +113,6 @@ namespace UnityEngine
 			Time.deltaTime = 0;
 			Time.frameCount = 0;
 			QuitRequested = false;
-			Application.loadedLevelName = "";
 			Application.targetFrameRate = 60;
 			PlayerPrefs.Unload();
 			SystemInfo.deviceId = null;
@@ -149,19 +136,18 @@ namespace UnityEngine
 		}
 
 		/// <summary>Calls a magic or messaged method by name; an exception is logged, as Unity does.</summary>
-		internal static object Call(Behaviour target, string name, object value = null)
+		internal static void Call(Behaviour target, string name, object value = null)
 		{
 			var found = Methods(target.GetType(), name);
-			if (found.Length == 0) return null;
+			if (found.Length == 0) return;
 			var m = found.FirstOrDefault(x => x.GetParameters().Length == (value == null ? 0 : 1)) ?? found[0];
 			try
 			{
-				return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { value }, null);
+				m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : new[] { value }, null);
 			}
 			catch (Exception e)
 			{
 				Debug.LogError(e.ToString());
-				return null;
 			}
 		}
 
@@ -187,12 +173,11 @@ namespace UnityEngine
 			co.www = y as WWW;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner)
+		internal static void StopCoroutines(Object owner)
 		{
 			foreach (var co in coroutines)
 				if (ReferenceEquals(co.owner, owner)) co.done = true;
 		}
-		internal static void StopCoroutines(Behaviour b) { if (b is MonoBehaviour mb) StopCoroutines(mb); }
 
 		static void Purge()
 		{
@@ -201,55 +186,37 @@ namespace UnityEngine
 			coroutines.RemoveAll(co => co.done);
 		}
 
-		internal static void DestroyLater(Object obj, float t) { pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
+		internal static void DestroyLater(Object obj) { pendingDestroy.Add(obj); }
 
-		/// <summary>OnDisable, OnDestroy, then the object (and its children) are gone.</summary>
+		/// <summary>The object (a GameObject with its children, or a component) is gone at once.</summary>
 		internal static void DestroyNow(Object obj)
 		{
 			if (obj is GameObject go)
 			{
-				var all = new List<GameObject>();
-				Gather(go, all);
-				var comps = all.SelectMany(g => g.components).ToList();
-				foreach (var c in comps) Disable(c);
-				foreach (var c in comps)
-					if (c is Behaviour b && b.awoken && !b.destroyed) Call(b, "OnDestroy");
-				foreach (var c in comps) { c.destroyed = true; StopCoroutines(c as Behaviour); }
-				foreach (var g in all) g.destroyed = true;
+				DestroyTree(go);
 				go.transform.SetParentRaw(null);
 			}
-			else if (obj is Transform)
-				Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-			else if (obj is Component c)
+			else
 			{
-				Disable(c);
-				if (c is Behaviour b && b.awoken) Call(b, "OnDestroy");
+				var c = (Component)obj;
 				c.destroyed = true;
-				StopCoroutines(c as Behaviour);
+				StopCoroutines(c);
 				c.gameObject.components.Remove(c);
 			}
-			else obj.destroyed = true;
 		}
 
-		static void Disable(Component c)
+		static void DestroyTree(GameObject go)
 		{
-			if (c is Behaviour b && b.isOn && !b.destroyed) { b.isOn = false; Call(b, "OnDisable"); }
-		}
-
-		static void Gather(GameObject go, List<GameObject> all)
-		{
-			all.Add(go);
-			foreach (Transform t in go.transform) Gather(t.gameObject, all);
+			go.destroyed = true;
+			foreach (var c in go.components) { c.destroyed = true; StopCoroutines(c); }
+			foreach (Transform t in go.transform) DestroyTree(t.gameObject);
 		}
 
 		// ---- Instantiate ----
 
 		/// <summary>Deep copy: children, components, field values; references into the copied hierarchy point to the copies.</summary>
-		internal static Object Clone(Object original)
+		internal static GameObject Clone(GameObject src)
 		{
-			if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-			var src = original as GameObject ?? (original as Component)?.gameObject;
-			if (src == null) return original.CloneAsset();
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			var pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject root;
@@ -264,7 +231,7 @@ namespace UnityEngine
 			}
 			finally { suspended--; }
 			SyncTree(root);
-			return (Object)map[original];
+			return root;
 		}
 
 		static GameObject CopyTree(GameObject s, Transform parent, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
@@ -314,7 +281,7 @@ namespace UnityEngine
 			return r;
 		}
 
-		/// <summary>Objects are remapped, arrays/lists and game classes copied, delegates rebound to copied targets;
+		/// <summary>Objects are remapped, arrays/lists and game classes copied;
 		/// other library objects (dictionaries...) keep the copy's own initial value, else are shared.</summary>
 		static object CopyValue(object v, object current, Dictionary<object, object> map)
 		{
@@ -324,9 +291,6 @@ namespace UnityEngine
 			var t = v.GetType();
 			if (t.IsValueType || v is string) return v;
 			if (map.TryGetValue(v, out done)) return done;
-			if (v is Delegate dl)
-				return dl.Target != null && dl.GetInvocationList().Length == 1 && map.TryGetValue(dl.Target, out done)
-					? Delegate.CreateDelegate(t, done, dl.Method) : v;
 			if (v is Array a)
 			{
 				var na = Array.CreateInstance(t.GetElementType(), a.Length);

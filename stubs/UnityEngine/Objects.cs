@@ -8,9 +8,8 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool destroyed;
-		string objectName;
 
-		public virtual string name { get { return objectName; } set { objectName = value; } }
+		public virtual string name { get; set; }
 
 		static bool Dead(Object o) { return (object)o == null || o.destroyed; }
 
@@ -23,24 +22,18 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public static implicit operator bool(Object o) { return !Dead(o); }
 
-		internal Object CloneAsset() { var c = (Object)MemberwiseClone(); c.destroyed = false; return c; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-		/// <summary>Destroyed at the end of the frame (or after t seconds).</summary>
-		public static void Destroy(Object obj, float t = 0f) { if (!Dead(obj)) Host.DestroyLater(obj, t); }
-		public static void DestroyObject(Object obj, float t = 0f) { Destroy(obj, t); }
+		/// <summary>Destroyed at the end of the frame.</summary>
+		public static void Destroy(Object obj) { if (!Dead(obj)) Host.DestroyLater(obj); }
+		public static void DestroyObject(Object obj) { Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { if (!Dead(obj)) Host.DestroyNow(obj); }
 
 		/// <summary>The root of the object's hierarchy survives scene loads.</summary>
-		public static void DontDestroyOnLoad(Object target)
-		{
-			var go = target as GameObject ?? (target as Component)?.gameObject;
-			if (go != null) go.transform.root.gameObject.keep = true;
-		}
+		public static void DontDestroyOnLoad(Object target) { ((GameObject)target).transform.root.gameObject.keep = true; }
 
-		/// <summary>Deep copy of a GameObject (or of a component's GameObject), as a root scene object.</summary>
-		public static Object Instantiate(Object original) { return Host.Clone(original); }
+		/// <summary>Deep copy of a GameObject, as a root scene object.</summary>
+		public static Object Instantiate(Object original) { return Host.Clone((GameObject)original); }
 
 		/// <summary>Components of the type on active scene objects.</summary>
 		public static Object[] FindObjectsOfType(Type type)
@@ -61,7 +54,7 @@ namespace UnityEngine
 		internal bool asset, keep, active = true;
 		readonly Transform tr;
 
-		public string tag = "Untagged";
+		public string tag;
 		public int layer;
 
 		public GameObject() : this("New Game Object") { }
@@ -97,22 +90,20 @@ namespace UnityEngine
 			if (c is Behaviour b) Host.behaviours.Add(b);
 		}
 
-		public Component AddComponent(Type type)
+		public T AddComponent<T>() where T : Component
 		{
-			var c = (Component)Activator.CreateInstance(type, true);
+			var c = (T)Activator.CreateInstance(typeof(T), true);
 			Attach(c);
 			if (c is Behaviour b) b.Sync();
 			return c;
 		}
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-		public Component GetComponent(Type type)
+		public T GetComponent<T>()
 		{
 			foreach (var c in components)
-				if (!c.destroyed && type.IsInstanceOfType(c)) return c;
-			return null;
+				if (!c.destroyed && c is T t) return t;
+			return default(T);
 		}
-		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
 		/// <summary>By class name.</summary>
 		public Component GetComponent(string type)
@@ -122,20 +113,20 @@ namespace UnityEngine
 			return null;
 		}
 
-		/// <summary>Depth first, this object first; inactive objects only when includeInactive.</summary>
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		/// <summary>Depth first, this object first; active objects only.</summary>
+		public T[] GetComponentsInChildren<T>()
 		{
 			var list = new List<T>();
-			Collect(this, typeof(T), includeInactive, list);
+			Collect(this, list);
 			return list.ToArray();
 		}
 
-		static void Collect<T>(GameObject go, Type type, bool includeInactive, List<T> list)
+		static void Collect<T>(GameObject go, List<T> list)
 		{
-			if (!includeInactive && !go.activeInHierarchy) return;
+			if (!go.activeInHierarchy) return;
 			foreach (var c in go.components)
-				if (!c.destroyed && type.IsInstanceOfType(c)) list.Add((T)(object)c);
-			foreach (Transform child in go.tr) Collect(child.gameObject, type, includeInactive, list);
+				if (!c.destroyed && c is T t) list.Add(t);
+			foreach (Transform child in go.tr) Collect(child.gameObject, list);
 		}
 
 		public T GetComponentInChildren<T>()
@@ -151,11 +142,10 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb && !mb.destroyed) Host.Call(mb, methodName, value);
 		}
 
-		/// <summary>First active object with that name, or matching the "A/B/C" path (leading "/" = from a root).</summary>
+		/// <summary>First active object with that name, or matching the "A/B/C" path.</summary>
 		public static GameObject Find(string name)
 		{
-			bool rooted = name.StartsWith("/");
-			var parts = name.TrimStart('/').Split('/');
+			var parts = name.Split('/');
 			foreach (var go in Host.objects)
 			{
 				if (go.name != parts[parts.Length - 1] || !go.InScene || !go.activeInHierarchy) continue;
@@ -166,7 +156,7 @@ namespace UnityEngine
 					t = t.parent;
 					if (t == null || t.name != parts[i]) break;
 				}
-				if (i < 0 && (!rooted || t.parent == null)) return go;
+				if (i < 0) return go;
 			}
 			return null;
 		}
@@ -188,15 +178,11 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go.transform; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
 
 		public bool CompareTag(string tag) { return go.tag == tag; }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
+		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 	}
 
 	public class Behaviour : Component
@@ -209,7 +195,7 @@ namespace UnityEngine
 			set { if (isEnabled == value) return; isEnabled = value; Sync(); }
 		}
 
-		/// <summary>Awake on first activation, then OnEnable/OnDisable as the active-and-enabled state changes.</summary>
+		/// <summary>Awake on first activation; isOn follows the active-and-enabled state.</summary>
 		internal void Sync()
 		{
 			if (destroyed || Host.suspended > 0 || !go.InScene) return;
@@ -222,39 +208,33 @@ namespace UnityEngine
 				act = go.activeInHierarchy;
 			}
 			if (!act) Host.StopCoroutines(this);
-			bool on = act && isEnabled && awoken;
-			if (on == isOn) return;
-			isOn = on;
-			Host.Call(this, on ? "OnEnable" : "OnDisable");
+			isOn = act && isEnabled;
 		}
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		/// <summary>Runs to the first yield now; the rest as the frames go (null or a number: next frame).</summary>
-		public Coroutine StartCoroutine(IEnumerator routine)
+		public void StartCoroutine(IEnumerator routine)
 		{
 			if (!go.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
-				return null;
+				return;
 			}
 			var co = new Coroutine { owner = this, routine = routine };
 			Host.coroutines.Add(co);
 			Host.Advance(co);
-			return co;
 		}
 	}
 
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class Coroutine : YieldInstruction
+	sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;

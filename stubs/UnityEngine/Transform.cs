@@ -28,7 +28,7 @@ namespace UnityEngine
 			set { localRotation = p == null ? value : Quaternion.Inverse(p.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 
 		/// <summary>Product of the scales up the hierarchy (no skew).</summary>
 		internal Vector3 lossyScale { get { return p == null ? ls : Vector3.Scale(p.lossyScale, ls); } }
@@ -36,24 +36,21 @@ namespace UnityEngine
 		internal Transform root { get { var t = this; while (t.p != null) t = t.p; return t; } }
 
 		/// <summary>Setting keeps the world position, rotation and scale.</summary>
-		public Transform parent { get { return p; } set { SetParent(value, true); } }
-
-		public void SetParent(Transform parent, bool worldPositionStays = true)
+		public Transform parent
 		{
-			if (parent == p) return;
-			for (var t = parent; t != null; t = t.p)
-				if (t == this) { Debug.LogError("Cannot make a transform the child of itself."); return; }
-			Vector3 pos = position, scale = lossyScale;
-			Quaternion rot = rotation;
-			SetParentRaw(parent);
-			if (worldPositionStays)
+			get { return p; }
+			set
 			{
+				if (value == p) return;
+				Vector3 pos = position, scale = lossyScale;
+				Quaternion rot = rotation;
+				SetParentRaw(value);
 				position = pos;
 				rotation = rot;
 				if (p == null) ls = scale;
 				else { var s = p.lossyScale; ls = new Vector3(Div(scale.x, s.x), Div(scale.y, s.y), Div(scale.z, s.z)); }
+				Host.SyncTree(gameObject);
 			}
-			Host.SyncTree(gameObject);
 		}
 
 		static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
