@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The two scenes, the prefabs the scripts Instantiate and the Resources they Load. Names, tags
-/// and components are those the scripts look up; art is left blank and sounds are blank clips.
+/// and components are those the scripts look up; art is left blank and sounds are silent (no clips).
 /// </summary>
 public static class Scenes
 {
@@ -55,20 +55,6 @@ public static class Scenes
 		return new EventDelegate(callback);
 	}
 
-	/// <summary>Gives every public AudioClip field of the component a blank clip named after it.</summary>
-	static void Sounds(Component c)
-	{
-		foreach (var f in c.GetType().GetFields().Where(f => f.FieldType == typeof(AudioClip)))
-			f.SetValue(c, new AudioClip { name = f.Name });
-	}
-
-	static AudioSource Source(string name)
-	{
-		var source = new GameObject(name).AddComponent<AudioSource>();
-		source.clip = new AudioClip { name = name };
-		return source;
-	}
-
 	/// <summary>
 	/// A popup: starts inactive (so it wakes on its first show), a UIPanel for its depth and the
 	/// child "{name}Body" that the show and close tweens scale.
@@ -81,7 +67,6 @@ public static class Scenes
 		var manager = go.AddComponent<T>();
 		body = Obj(name + "Body", go);
 		manager.popup = body;
-		Sounds(manager);
 		return manager;
 	}
 
@@ -221,23 +206,20 @@ public static class Scenes
 	{
 		// Made first: GameCounter, AI, Satellite, PlanetOrbit and the game over popup find "Game".
 		var game = new GameObject("Game").AddComponent<Game>();
-		Sounds(game);
 		game.Satellites = new[] { satellite };
 		game.Items = Enumerable.Repeat(item, 8).ToArray();   // GameUtils.GetItemPrefabIndex 0..7
 		game.Orbits = orbits;
 		game.SpotParticles = new[] { spot, spot, spot };     // DestroySate uses index 2
 		game.TextParticles = textParticles;
-		game.TextParticleSounds = textParticles.Select(p => new AudioClip { name = p.name }).ToArray();
+		game.TextParticleSounds = new AudioClip[textParticles.Length];
 		game.Obstracles = new[] { obstacle };
 		game.HeartGo = heart;
 		game.GetCoinEffectGo = coinEffect;
 		game.SelectedHalos = new[] { halo };
 
 		new GameObject("AI").AddComponent<AI>().SatelliteGuide = guide;
-		Source("SearchingSound");
-		Source("BGM");
-		Source("AttackedSound");
-		Source("CountDownSound");
+		foreach (var sound in new[] { "SearchingSound", "BGM", "AttackedSound", "CountDownSound" })
+			new GameObject(sound).AddComponent<AudioSource>();
 
 		var root = Obj("UIRoot", null);
 

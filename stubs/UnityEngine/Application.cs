@@ -7,14 +7,13 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXEditor, IPhonePlayer, Android, LinuxPlayer }
 
 	public static class Application
 	{
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string persistentDataPath { get { return Host.DataPath; } }
 		public static int targetFrameRate { get; set; } = 60;
-		public static string loadedLevelName { get; internal set; } = "";
 
 		/// <summary>Loads the scene registered under that name at the end of the frame.</summary>
 		public static void LoadLevel(string name) { Host.pendingLevel = name; }
@@ -59,7 +58,8 @@ namespace UnityEngine
 		static void Set(string key, char type, string value)
 		{
 			Prefs[key] = type + value;
-			Save();
+			Directory.CreateDirectory(Host.DataPath);
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
 		}
 
 		public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
@@ -78,12 +78,6 @@ namespace UnityEngine
 			return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
 		}
 		public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-
-		public static void Save()
-		{
-			Directory.CreateDirectory(Host.DataPath);
-			File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
-		}
 	}
 
 	public static class SystemInfo
@@ -106,7 +100,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum KeyCode { None = 0, Escape = 27 }
+	public enum KeyCode { Escape }
 
 	public static class Input
 	{
@@ -156,6 +150,6 @@ namespace UnityEngine
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static int sleepTimeout { get; set; }
 	}
 }

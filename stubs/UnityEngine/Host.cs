@@ -113,7 +113,6 @@ namespace UnityEngine
 			Time.deltaTime = 0;
 			Time.frameCount = 0;
 			QuitRequested = false;
-			Application.targetFrameRate = 60;
 			PlayerPrefs.Unload();
 			SystemInfo.deviceId = null;
 		}

@@ -54,7 +54,7 @@ namespace UnityEngine
 		/// <summary>Null on success.</summary>
 		public string error { get { return done ? err : null; } }
 		byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
-		public string text { get { return new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF'); } }
+		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(2, 2) { data = bytes }; } }
 
 		/// <summary>As Unity: UTF-8, space as '+', controls, non-ASCII and @&amp;;:&lt;&gt;=?"'/\!#%+$,{}|^[]` as lowercase %xx.</summary>
