@@ -88,18 +88,9 @@ public class NetworkTests
 			Harness.Do("tap PItemPlusTime");
 			Assert.True(Harness.Until(() => Harness.Text("PItemPlusTimeCount") == (count - 1).ToString(), 5), Harness.Output);
 
-			// AddObstacle parents to "Center" + (string) of the int orbit index.
-			foreach (var angle in new[] { 60, 180, 300 }) {
-				var p = GameUtils.GetPosition(angle, GameManager.GetOrbitInfo(0).radius);
-				var obstacle = new BSONObject();
-				obstacle["obstacleName"] = "Obstacle" + angle;
-				obstacle["obstacleIndex"] = angle;
-				obstacle["orbitIndex"] = 0;
-				obstacle["p.x"] = (double)p.x;
-				obstacle["p.y"] = (double)p.y;
-				obstacle["p.z"] = 0.0;
+			// AddObstacle parents to "Center" + (string) of the int orbit index (free spots from the game itself).
+			foreach (var obstacle in GameManager.ReserveAvailableObstaclePoints(0, 1))
 				game.SendMessage("AddObstacle", obstacle);
-			}
 			var placed = GameObject.FindGameObjectsWithTag("Obstacle");
 			Assert.NotEmpty(placed);
 			Assert.All(placed, o => Assert.Equal("Center0", o.transform.parent.name));
