@@ -32,8 +32,6 @@ public class EventDelegate
 		for (Type t = target.GetType(); t != null && mMethod == null; t = t.BaseType)
 			foreach (MethodInfo m in t.GetMethods(flags))
 				if (m.Name == methodName) { mMethod = m; break; }
-		if (mMethod == null)
-			throw new MissingMethodException(target.GetType().Name, methodName);
 		mParameters = new Parameter[mMethod.GetParameters().Length];
 		for (int i = 0; i < mParameters.Length; i++) mParameters[i] = new Parameter();
 	}
@@ -42,11 +40,10 @@ public class EventDelegate
 	public Parameter[] parameters { get { return mParameters; } }
 
 	/// <summary>Calls the callback, or the named method with each parameter value converted to its
-	/// parameter's type (an int for a float, a number for an enum).</summary>
+	/// parameter's type (e.g. an int for a float).</summary>
 	public void Execute()
 	{
 		if (mCallback != null) { mCallback(); return; }
-		if (mMethod == null) return;
 		ParameterInfo[] infos = mMethod.GetParameters();
 		object[] args = new object[infos.Length];
 		for (int i = 0; i < args.Length; i++)
@@ -57,21 +54,16 @@ public class EventDelegate
 	/// <summary>Runs every delegate of the list; the list may be changed by the calls.</summary>
 	public static void Execute(List<EventDelegate> list)
 	{
-		if (list == null) return;
-		foreach (EventDelegate del in list.ToArray())
-			if (del != null) del.Execute();
+		foreach (EventDelegate del in list.ToArray()) del.Execute();
 	}
 
 	public override string ToString()
 	{
-		if (mMethod != null) return mTarget.GetType().Name + "/" + mMethod.Name;
-		return mCallback != null ? mCallback.Method.Name : "[delegate]";
+		return mMethod != null ? mTarget.GetType().Name + "/" + mMethod.Name : mCallback.Method.Name;
 	}
 
 	static object ConvertTo(object value, Type type)
 	{
-		if (value == null || type.IsInstanceOfType(value)) return value;
-		if (type.IsEnum) return Enum.ToObject(type, value);
-		return Convert.ChangeType(value, type);
+		return value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
 	}
 }

@@ -10,7 +10,6 @@ public class UIButton : MonoBehaviour
 
 	bool mIsEnabled = true;
 	string mNormalSprite;
-	Color mDefaultColor = Color.white;
 
 	/// <summary>False while the button is switched off or the component disabled.</summary>
 	public bool isEnabled
@@ -31,13 +30,11 @@ public class UIButton : MonoBehaviour
 		}
 	}
 
-	/// <summary>Also applied at once to the button's own widget.</summary>
+	/// <summary>Applied at once to the button's own widget.</summary>
 	public Color defaultColor
 	{
-		get { return mDefaultColor; }
 		set
 		{
-			mDefaultColor = value;
 			UIWidget widget = GetComponent<UIWidget>();
 			if (widget != null) widget.color = value;
 		}
@@ -56,27 +53,22 @@ public class UIScrollView : MonoBehaviour
 
 public class UICenterOnChild : MonoBehaviour
 {
-	public GameObject centeredObject { get; private set; }
-
-	/// <summary>Records the child that is centred (nothing scrolls here).</summary>
+	/// <summary>Nothing scrolls here.</summary>
 	public void CenterOn(Transform target)
 	{
-		centeredObject = target != null ? target.gameObject : null;
 	}
 }
 
 public class UITextList : MonoBehaviour
 {
-	public UILabel textLabel;
-
 	string mText;
 
-	/// <summary>Appends a line; the lines so far, joined by '\n', become the text of textLabel
-	/// (or of the first UILabel on this object or its children).</summary>
+	/// <summary>Appends a line; the lines so far, joined by '\n', become the text of the first UILabel
+	/// on this object or its children.</summary>
 	public void Add(string text)
 	{
 		mText = mText == null ? text : mText + "\n" + text;
-		UILabel label = textLabel != null ? textLabel : GetComponentInChildren<UILabel>();
+		UILabel label = GetComponentInChildren<UILabel>();
 		if (label != null) label.text = mText;
 	}
 }

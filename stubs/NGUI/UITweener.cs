@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// After delay, runs a factor from 0 to 1 over duration (Loop: again from 0; PingPong: back and
-/// forth), eases it with method and then animationCurve when one is set, and hands it to the
-/// tweener to write. A Once tween ends by applying factor 1, disabling itself and running
-/// onFinished, whose callbacks may restart it. A zero duration makes it a timer.
+/// After delay, runs a factor from 0 to 1 over duration (Loop: again from 0), eases it with method
+/// and then animationCurve when one is set, and hands it to the tweener to write. A Once tween
+/// ends by applying factor 1, disabling itself and running onFinished, whose callbacks may restart
+/// it. A zero duration makes it a timer.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
+	public enum Method { Linear, EaseInOut }
+	public enum Style { Once, Loop }
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
@@ -65,27 +65,16 @@ public abstract class UITweener : MonoBehaviour
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
-		else if (style == Style.Loop)
+		else
 		{
 			mFactor %= 1f;
 			Sample(mFactor);
-		}
-		else
-		{
-			mFactor %= 2f;
-			Sample(mFactor <= 1f ? mFactor : 2f - mFactor);
 		}
 	}
 
 	void Sample(float factor)
 	{
-		float f = factor;
-		switch (method)
-		{
-			case Method.EaseIn: f = 1f - Mathf.Cos(f * Mathf.PI * 0.5f); break;
-			case Method.EaseOut: f = Mathf.Sin(f * Mathf.PI * 0.5f); break;
-			case Method.EaseInOut: f = 0.5f - 0.5f * Mathf.Cos(f * Mathf.PI); break;
-		}
+		float f = method == Method.EaseInOut ? 0.5f - 0.5f * Mathf.Cos(factor * Mathf.PI) : factor;
 		if (animationCurve != null) f = animationCurve.Evaluate(f);
 		OnUpdate(f);
 	}
@@ -97,8 +86,8 @@ public abstract class UITweener : MonoBehaviour
 /// <summary>Alpha of the UIWidget or UIPanel on the object (kept here when there is none).</summary>
 public class TweenAlpha : UITweener
 {
-	public float from = 1f;
-	public float to = 1f;
+	public float from;
+	public float to;
 
 	float mValue = 1f;
 
@@ -142,8 +131,8 @@ public class TweenPosition : UITweener
 
 public class TweenScale : UITweener
 {
-	public Vector3 from = Vector3.one;
-	public Vector3 to = Vector3.one;
+	public Vector3 from;
+	public Vector3 to;
 
 	protected override void OnUpdate(float f) { transform.localScale = from * (1f - f) + to * f; }
 }
@@ -159,8 +148,8 @@ public class TweenRotation : UITweener
 
 public class TweenWidth : UITweener
 {
-	public int from = 100;
-	public int to = 100;
+	public int from;
+	public int to;
 
 	protected override void OnUpdate(float f)
 	{
@@ -171,8 +160,8 @@ public class TweenWidth : UITweener
 
 public class TweenHeight : UITweener
 {
-	public int from = 100;
-	public int to = 100;
+	public int from;
+	public int to;
 
 	protected override void OnUpdate(float f)
 	{
@@ -183,8 +172,8 @@ public class TweenHeight : UITweener
 
 public class TweenPanelAlpha : UITweener
 {
-	public float from = 1f;
-	public float to = 1f;
+	public float from;
+	public float to;
 
 	protected override void OnUpdate(float f)
 	{

@@ -13,7 +13,7 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { Left, Center, Right }
 
 	public Color color = Color.white;
 	public Pivot pivot = Pivot.Center;
@@ -32,7 +32,7 @@ public class UIWidget : UIRect
 public class UILabel : UIWidget
 {
 	public string text = "";
-	public int fontSize = 16;
+	public int fontSize;
 	public int spacingX;
 	public int spacingY;
 }
