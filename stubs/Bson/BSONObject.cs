@@ -18,11 +18,7 @@ namespace Kernys.Bson
 			}
 		}
 
-		public int Count { get { return _map.Count; } }
-
 		public bool ContainsKey(string key) { return _map.ContainsKey(key); }
-
-		public void Add(string key, BSONValue value) { this[key] = value; }
 
 		internal IEnumerable<string> Keys { get { return _keys; } }
 	}

@@ -62,7 +62,6 @@ namespace Kernys.Bson
 		public static explicit operator int(BSONValue v) { return Number(v, i => i, l => (int)l, d => (int)d); }
 		public static explicit operator long(BSONValue v) { return Number(v, i => (long)i, l => l, d => (long)d); }
 		public static explicit operator double(BSONValue v) { return Number(v, i => (double)i, l => (double)l, d => d); }
-		public static explicit operator float(BSONValue v) { return Number(v, i => (float)i, l => (float)l, d => (float)d); }
 		public static explicit operator bool(BSONValue v) { return v.boolValue; }
 
 		// Text as is; a number or bool gives its text (invariant culture); a missing value gives null.
