@@ -12,14 +12,9 @@ namespace GooglePlayGames {
 
 		public static bool DebugLogEnabled;
 
-		static readonly PlayGamesPlatform instance = new PlayGamesPlatform();
+		public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
 
-		public static PlayGamesPlatform Instance {
-			get { return instance; }
-		}
-
-		public static PlayGamesPlatform Activate() {
-			return instance;
+		public static void Activate() {
 		}
 
 		/// <summary>Prints the board's kept scores, best first.</summary>

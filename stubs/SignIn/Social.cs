@@ -5,23 +5,15 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms {
 
-	public interface ILocalUser {
-		string id { get; }
-		string userName { get; }
-		bool authenticated { get; }
-		void Authenticate(Action<bool> callback);
-	}
-
 	/// <summary>Signs in as the player given by PlayGamesPlatform.SignInId/SignInName.</summary>
-	class LocalUser : ILocalUser {
+	public class LocalUser {
 		public string id { get; private set; }
 		public string userName { get; private set; }
-		public bool authenticated { get; private set; }
+		public bool authenticated { get { return id != null; } }
 
 		public void Authenticate(Action<bool> callback) {
 			id = GooglePlayGames.PlayGamesPlatform.SignInId ?? "local-player";
 			userName = GooglePlayGames.PlayGamesPlatform.SignInName ?? "Local Player";
-			authenticated = true;
 			callback(true);
 		}
 	}
@@ -30,24 +22,20 @@ namespace UnityEngine.SocialPlatforms {
 namespace UnityEngine {
 
 	public static class Social {
-		static readonly LocalUser user = new LocalUser();
-
 		/// <summary>Best score per board, per player ("name (id)").</summary>
 		internal static readonly Dictionary<string, Dictionary<string, long>> scores = new Dictionary<string, Dictionary<string, long>>();
 
-		public static ILocalUser localUser {
-			get { return user; }
-		}
+		public static LocalUser localUser { get; } = new LocalUser();
 
 		public static void ReportScore(long score, string board, Action<bool> callback) {
-			if (!user.authenticated) {
+			if (!localUser.authenticated) {
 				callback(false);
 				return;
 			}
 			if (!scores.ContainsKey(board)) {
 				scores[board] = new Dictionary<string, long>();
 			}
-			string player = user.userName + " (" + user.id + ")";
+			string player = localUser.userName + " (" + localUser.id + ")";
 			long best;
 			if (!scores[board].TryGetValue(player, out best) || score > best) {
 				scores[board][player] = score;

@@ -4,39 +4,25 @@ using System.Globalization;
 namespace Soomla.Store {
 
 	public interface IStoreAssets {
-		int GetVersion();
-		VirtualCurrency[] GetCurrencies();
-		VirtualGood[] GetGoods();
 		VirtualCurrencyPack[] GetCurrencyPacks();
-		VirtualCategory[] GetCategories();
 	}
 
-	public abstract class VirtualItem {
+	public class VirtualCurrency {
+		public VirtualCurrency(string name, string description, string itemId) {}
+	}
+
+	public abstract class PurchasableVirtualItem {
 		public string Name;
 		public string ItemId;
-
-		protected VirtualItem(string name, string itemId) {
-			Name = name;
-			ItemId = itemId;
-		}
-	}
-
-	public class VirtualCurrency : VirtualItem {
-		public VirtualCurrency(string name, string description, string itemId) : base(name, itemId) {}
-	}
-
-	public abstract class PurchasableVirtualItem : VirtualItem {
 		public PurchaseWithMarket PurchaseType;
-
-		protected PurchasableVirtualItem(string name, string description, string itemId, PurchaseWithMarket purchaseType)
-			: base(name, itemId) {
-			PurchaseType = purchaseType;
-		}
 	}
 
 	public class VirtualCurrencyPack : PurchasableVirtualItem {
-		public VirtualCurrencyPack(string name, string description, string itemId, int currencyAmount, string currencyItemId, PurchaseWithMarket purchaseType)
-			: base(name, description, itemId, purchaseType) {}
+		public VirtualCurrencyPack(string name, string description, string itemId, int currencyAmount, string currencyItemId, PurchaseWithMarket purchaseType) {
+			Name = name;
+			ItemId = itemId;
+			PurchaseType = purchaseType;
+		}
 	}
 
 	public class VirtualGood {}
