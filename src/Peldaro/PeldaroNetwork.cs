@@ -42,7 +42,6 @@ public static class PeldaroNetwork
 	static string _gameKey;
 	static GameObject _dispatcherGo;
 	static readonly Dictionary<string, string> _messageNames = new Dictionary<string, string>();
-	static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 
 	static PeldaroNetwork()
 	{
@@ -182,7 +181,6 @@ public static class PeldaroNetwork
 	{
 		var d = Doc("BUYITEM");
 		d["productId"] = productId;
-		d["receipt"] = receipt;
 		d["orderId"] = orderId;
 		Send(d);
 	}
@@ -197,7 +195,6 @@ public static class PeldaroNetwork
 	public static void Join(GameType type, string oppName)
 	{
 		var d = Doc("JOIN");
-		d["type"] = (int)type;
 		d["oppName"] = oppName ?? string.Empty;
 		d["gameKey"] = _gameKey ?? string.Empty;
 		d["metaKey"] = metaKey ?? string.Empty;
@@ -214,15 +211,12 @@ public static class PeldaroNetwork
 	{
 		var d = Doc("STARTGAME");
 		d["satellites"] = satellites;
-		d["timeout"] = timeout;
 		Send(d);
 	}
 
 	public static void StartTurn(BSONArray syncInfo)
 	{
-		var d = Doc("STARTTURN");
-		Put(d, "syncInfo", syncInfo);
-		Send(d);
+		Send(Doc("STARTTURN"));
 	}
 
 	public static void ChangeTurn(float shootTime, float runningTime, BSONArray syncInfo, Vector3 position,
@@ -232,7 +226,6 @@ public static class PeldaroNetwork
 	{
 		var d = Doc("CHANGETURN");
 		d["playerId"] = PlayerId;
-		d["shootTime"] = (double)shootTime;
 		d["runningTime"] = (double)runningTime;
 		Put(d, "syncInfo", syncInfo);
 		PutPosition(d, position);
@@ -244,8 +237,6 @@ public static class PeldaroNetwork
 		Put(d, "sateInfo", sateInfo);
 		d["distanceType"] = (int)distanceType;
 		Put(d, "itemInfo", itemInfo);
-		d["oppTimeout"] = oppTimeout;
-		d["oppOrbitIndex"] = oppOrbitIndex;
 		d["destroyedObjects"] = destroyedObjects ?? new BSONArray();
 		Put(d, "additionalSates", additionalSates);
 		d["gameOverType"] = (int)gameOverType;
@@ -253,6 +244,7 @@ public static class PeldaroNetwork
 	}
 
 	// A turn of a game against the computer; myTurn: the shooter is this player, else the computer.
+	// The server answers with the shooter, the satellite and item and the game over only.
 	public static void ChangeAITurn(float runningTime, bool myTurn, Vector3 position, int orbitIndex, int sateIndex,
 		bool success, BSONObject sateInfo, BSONObject itemObj, int myTimeout, int oppOrbitIndex,
 		BSONArray destroyedObjects, BSONArray additionalSates, GameOverType gameOverType)
@@ -260,17 +252,8 @@ public static class PeldaroNetwork
 		var d = Doc("CHANGETURN");
 		d["ai"] = true;
 		d["playerId"] = myTurn ? PlayerId : 3 - PlayerId;
-		d["runningTime"] = (double)runningTime;
-		PutPosition(d, position);
-		d["orbitIndex"] = orbitIndex;
-		d["sateIndex"] = sateIndex;
-		d["success"] = success;
 		Put(d, "sateInfo", sateInfo);
 		Put(d, "itemInfo", itemObj);
-		d["myTimeout"] = myTimeout;
-		d["oppOrbitIndex"] = oppOrbitIndex;
-		d["destroyedObjects"] = destroyedObjects ?? new BSONArray();
-		Put(d, "additionalSates", additionalSates);
 		d["gameOverType"] = (int)gameOverType;
 		Send(d);
 	}
@@ -291,9 +274,7 @@ public static class PeldaroNetwork
 	public static void AddSate(string name, int orbitIndex, int sateIndex, Vector3 position)
 	{
 		var d = Doc("ADDSATE");
-		d["name"] = name;
 		d["orbitIndex"] = orbitIndex;
-		d["sateIndex"] = sateIndex;
 		PutPosition(d, position);
 		Send(d);
 	}
@@ -455,18 +436,12 @@ public static class PeldaroNetwork
 
 	static MethodInfo FindMethod(Type type, string name)
 	{
-		MethodInfo found;
-		if (_methods.TryGetValue((type, name), out found)) return found;
-		for (var t = type; found == null && t != null && t != typeof(UnityEngine.MonoBehaviour); t = t.BaseType) {
+		for (var t = type; t != typeof(UnityEngine.MonoBehaviour); t = t.BaseType) {
 			foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-				if (m.Name == name && m.GetParameters().Length <= 1) {
-					found = m;
-					break;
-				}
+				if (m.Name == name && m.GetParameters().Length <= 1) return m;
 			}
 		}
-		_methods[(type, name)] = found;
-		return found;
+		return null;
 	}
 }
 

@@ -20,19 +20,11 @@ namespace Peldaro
 			State = PeerState.PeerCreated;
 		}
 
+		// Any current connection is closed without an OnDisconnected.
 		internal void Connect(ServerConnection type, string host, int port)
 		{
-			Drop();
+			if (Current != null) Current.Close(true);
 			Current = new Connection(this, type, host, port);
-		}
-
-		// Closes the current connection without an OnDisconnected.
-		internal void Drop()
-		{
-			if (Current != null) {
-				Current.Close(true);
-				Current = null;
-			}
 		}
 	}
 

@@ -10,7 +10,7 @@ namespace GameServer
 	class User
 	{
 		public int Id;
-		public string MetaKey, Name, WinMessage = "";
+		public string MetaKey, Name;
 		public int Wins, Losses, Coin, SlowOrbit = 3, PlusTime = 3, Invincible = 3;
 		public bool Computer;
 		public int Level { get { return 1 + Wins / 2; } }
@@ -22,7 +22,7 @@ namespace GameServer
 		public bool Ai;
 		public User[] Users;                          // player 1 and player 2 (the computer when Ai)
 		public Session[] Sessions = new Session[2];
-		public int CurrentPlayerId, Level, NextItemIndex = 1;
+		public int CurrentPlayerId, NextItemIndex = 1;
 		public BSONObject GameInfo;
 		public bool Joined, Finished, Closed;
 		public readonly List<BSONObject> Sates = new List<BSONObject>();
@@ -35,7 +35,6 @@ namespace GameServer
 	{
 		public string Key;
 		public Session From, To;                      // To is null for the computer or a user not in the lobby
-		public User Target;
 	}
 
 	class Lobby : IDisposable
@@ -153,7 +152,7 @@ namespace GameServer
 			d["id"] = u.Id; d["name"] = u.Name; d["level"] = u.Level;
 			d["winCount"] = u.Wins; d["loseCount"] = u.Losses; d["coin"] = u.Coin;
 			d["rank"] = 1 + _users.Values.Count(x => !x.Computer && x.Wins > u.Wins);
-			d["winMessage"] = u.WinMessage;
+			d["winMessage"] = "";
 			d["slowOrbit"] = u.SlowOrbit; d["plusTime"] = u.PlusTime; d["invincible"] = u.Invincible;
 			return d;
 		}
@@ -235,8 +234,7 @@ namespace GameServer
 		{
 			var room = new Room { Key = Guid.NewGuid().ToString("N"), Ai = ai, Users = new[] { player1, player2 } };
 			room.CurrentPlayerId = _random.Next(1, 3);
-			room.Level = ai ? player1.Level : Math.Min(player1.Level, player2.Level);
-			room.GameInfo = GameInfo(room.Level);
+			room.GameInfo = GameInfo(ai ? player1.Level : Math.Min(player1.Level, player2.Level));
 			_rooms[room.Key] = room;
 			return room;
 		}
@@ -277,7 +275,7 @@ namespace GameServer
 			if (!_users.TryGetValue(userId, out target) || !Idle(s)) { Error(s, -3); return; }
 			Session to;
 			if (target.Computer || !_lobby.TryGetValue(userId, out to) || !Idle(to)) to = null;
-			var inv = new Invitation { Key = Guid.NewGuid().ToString("N"), From = s, To = to, Target = target };
+			var inv = new Invitation { Key = Guid.NewGuid().ToString("N"), From = s, To = to };
 			_invitations[inv.Key] = inv;
 			var d = Doc("INVITE");
 			d["prepareKey"] = inv.Key; d["userName"] = s.User.Name; d["userId"] = s.User.Id;
@@ -327,7 +325,7 @@ namespace GameServer
 			if (inv.To != null) Reply(inv.To, d);
 		}
 
-		// BUYITEM {productId, receipt, orderId}: credits the pack once per orderId (-301 after that).
+		// BUYITEM {productId, orderId}: credits the pack once per orderId (-301 after that).
 		void BuyItem(Session s, string productId, string orderId)
 		{
 			var d = Doc("BUYITEM");
@@ -359,7 +357,7 @@ namespace GameServer
 			Reply(s, d);
 		}
 
-		// JOIN {type, oppName, gameKey, metaKey} on the game connection; PvP answers once both joined.
+		// JOIN {oppName, gameKey, metaKey} on the game connection; PvP answers once both joined.
 		void Join(Session s, BSONObject req)
 		{
 			Room room;
@@ -399,7 +397,7 @@ namespace GameServer
 
 		int Delay(Room room) { return 100 + (int)(Players(room).Max(p => p.Rtt) / 2); }
 
-		// STARTGAME {satellites, timeout}: PvP answers both with the other's satellites once both started.
+		// STARTGAME {satellites}: PvP answers both with the other's satellites once both started.
 		void StartGame(Session s, BSONObject req)
 		{
 			s.Satellites = (BSONArray)req["satellites"];
@@ -421,7 +419,7 @@ namespace GameServer
 			foreach (var p in Players(s.Room)) Reply(p, d);
 		}
 
-		// CHANGETURN {ai, playerId (shooter), sateInfo, itemInfo, gameOverType, ...} answered to the sender only.
+		// CHANGETURN {ai, playerId (shooter), sateInfo, itemInfo, gameOverType} answered to the sender only.
 		void ChangeAITurn(Session s, BSONObject req)
 		{
 			var room = s.Room;
