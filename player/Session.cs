@@ -93,13 +93,12 @@ public static class Session
 	}
 
 	/// <summary>
-	/// Steps one frame of 1/targetFrameRate seconds (60 when unset); in real time it first sleeps
-	/// until that frame is due. Returns the frame's length.
+	/// Steps one frame of 1/targetFrameRate seconds; in real time it first sleeps until that frame
+	/// is due. Returns the frame's length.
 	/// </summary>
 	static double Frame(bool realTime)
 	{
-		int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
-		double dt = 1.0 / rate;
+		double dt = 1.0 / Application.targetFrameRate;
 		if (realTime) {
 			nextFrameAt += dt;
 			double ahead = nextFrameAt - clock.Elapsed.TotalSeconds;

@@ -1,12 +1,10 @@
 /// <summary>
-/// One tracked build of the app: its version text and its place in TrackedBundleVersion.history.
+/// One tracked build of the app: its version text (index, its place in TrackedBundleVersion.history, is not kept).
 /// </summary>
 public class TrackedBundleVersionInfo {
     public readonly string version;
-    public readonly int index;
 
     public TrackedBundleVersionInfo(string version, int index) {
         this.version = version;
-        this.index = index;
     }
 }
