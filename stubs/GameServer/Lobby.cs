@@ -537,7 +537,8 @@ namespace GameServer
 			return d;
 		}
 
-		// A closed connection: its search stops; a player who drops mid-game loses and the other gets type Disconnect (5).
+		// A closed connection: its search stops; a player who drops mid-game loses and the other gets type Disconnect (5)
+		// (the closed session itself is sent nothing).
 		public void Drop(Session s)
 		{
 			lock (_lock) {
@@ -546,13 +547,7 @@ namespace GameServer
 				if (s.User != null && _lobby.TryGetValue(s.User.Id, out var l) && l == s) _lobby.Remove(s.User.Id);
 				var room = s.Room;
 				if (_disposed || room == null || room.Finished || !room.Joined) return;
-				Finish(room, 3 - s.PlayerId, 5);
-				foreach (var p in Players(room)) {
-					if (p == s) continue;
-					var d = GameOverInfo(room, p.PlayerId);
-					d["cmd"] = "GAMEOVER";
-					Reply(p, d);
-				}
+				GameOver(s, 5);
 			}
 		}
 	}

@@ -16,7 +16,9 @@ public class EventDelegate
 	readonly Callback mCallback;
 	readonly MonoBehaviour mTarget;
 	readonly MethodInfo mMethod;
-	readonly Parameter[] mParameters;
+
+	/// <summary>One entry per parameter of the named method (null for a callback).</summary>
+	public readonly Parameter[] parameters;
 
 	public EventDelegate(Callback call)
 	{
@@ -32,12 +34,9 @@ public class EventDelegate
 		for (Type t = target.GetType(); t != null && mMethod == null; t = t.BaseType)
 			foreach (MethodInfo m in t.GetMethods(flags))
 				if (m.Name == methodName) { mMethod = m; break; }
-		mParameters = new Parameter[mMethod.GetParameters().Length];
-		for (int i = 0; i < mParameters.Length; i++) mParameters[i] = new Parameter();
+		parameters = new Parameter[mMethod.GetParameters().Length];
+		for (int i = 0; i < parameters.Length; i++) parameters[i] = new Parameter();
 	}
-
-	/// <summary>One entry per parameter of the named method (null for a callback).</summary>
-	public Parameter[] parameters { get { return mParameters; } }
 
 	/// <summary>Calls the callback, or the named method with each parameter value converted to its
 	/// parameter's type (e.g. an int for a float).</summary>
@@ -47,7 +46,7 @@ public class EventDelegate
 		ParameterInfo[] infos = mMethod.GetParameters();
 		object[] args = new object[infos.Length];
 		for (int i = 0; i < args.Length; i++)
-			args[i] = ConvertTo(mParameters[i].value, infos[i].ParameterType);
+			args[i] = ConvertTo(parameters[i].value, infos[i].ParameterType);
 		mMethod.Invoke(mTarget, BindingFlags.DoNotWrapExceptions, null, args, null);
 	}
 
