@@ -18,11 +18,7 @@ namespace UnityEngine
 		/// <summary>Loads the scene registered under that name at the end of the frame.</summary>
 		public static void LoadLevel(string name) { Host.pendingLevel = name; }
 
-		public static void OpenURL(string url)
-		{
-			Console.Out.WriteLine("OpenURL: " + url);
-			Console.Out.Flush();
-		}
+		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
 
 		public static void Quit() { Host.QuitRequested = true; }
 	}
@@ -127,17 +123,11 @@ namespace UnityEngine
 	/// <summary>One line each on standard output.</summary>
 	public static class Debug
 	{
-		static void Write(string text)
-		{
-			Console.Out.WriteLine(text);
-			Console.Out.Flush();
-		}
-
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
-		public static void Log(object message) { Write(Text(message)); }
-		public static void LogWarning(object message) { Write("Warning: " + Text(message)); }
-		public static void LogError(object message) { Write("Error: " + Text(message)); }
+		public static void Log(object message) { Console.WriteLine(Text(message)); }
+		public static void LogWarning(object message) { Console.WriteLine("Warning: " + Text(message)); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + Text(message)); }
 	}
 
 	public static class SleepTimeout
