@@ -262,7 +262,7 @@ namespace UnityEngine
 			if (s is Behaviour sb) ((Behaviour)d).isEnabled = sb.isEnabled;
 			for (var t = s.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (var f in t.GetFields(FieldFlags))
-					f.SetValue(d, CopyValue(f.GetValue(s), f.GetValue(d), map));
+					f.SetValue(d, CopyValue(f.GetValue(s), map));
 		}
 
 		static readonly Dictionary<Assembly, bool> gameAssemblies = new Dictionary<Assembly, bool>();
@@ -280,9 +280,8 @@ namespace UnityEngine
 			return r;
 		}
 
-		/// <summary>Objects are remapped, arrays/lists and game classes copied;
-		/// other library objects (dictionaries...) keep the copy's own initial value, else are shared.</summary>
-		static object CopyValue(object v, object current, Dictionary<object, object> map)
+		/// <summary>Objects are remapped, arrays/lists and game classes copied, other library objects shared.</summary>
+		static object CopyValue(object v, Dictionary<object, object> map)
 		{
 			if (v == null) return null;
 			object done;
@@ -294,22 +293,22 @@ namespace UnityEngine
 			{
 				var na = Array.CreateInstance(t.GetElementType(), a.Length);
 				map[v] = na;
-				for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), null, map), i);
+				for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map), i);
 				return na;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				var nl = (IList)Activator.CreateInstance(t);
 				map[v] = nl;
-				foreach (var e in (IList)v) nl.Add(CopyValue(e, null, map));
+				foreach (var e in (IList)v) nl.Add(CopyValue(e, map));
 				return nl;
 			}
-			if (!IsGameType(t)) return current ?? v;
+			if (!IsGameType(t)) return v;
 			var n = RuntimeHelpers.GetUninitializedObject(t);
 			map[v] = n;
 			for (var bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 				foreach (var f in bt.GetFields(FieldFlags))
-					f.SetValue(n, CopyValue(f.GetValue(v), null, map));
+					f.SetValue(n, CopyValue(f.GetValue(v), map));
 			return n;
 		}
 	}
