@@ -265,22 +265,8 @@ namespace UnityEngine
 					f.SetValue(d, CopyValue(f.GetValue(s), map));
 		}
 
-		static readonly Dictionary<Assembly, bool> gameAssemblies = new Dictionary<Assembly, bool>();
-
-		/// <summary>The stand-ins and the assemblies built on them (the scripts): their classes are deep copied.</summary>
-		static bool IsGameType(Type t)
-		{
-			bool r;
-			if (!gameAssemblies.TryGetValue(t.Assembly, out r))
-			{
-				var me = typeof(Host).Assembly;
-				r = t.Assembly == me || t.Assembly.GetReferencedAssemblies().Any(a => a.Name == me.GetName().Name);
-				gameAssemblies[t.Assembly] = r;
-			}
-			return r;
-		}
-
-		/// <summary>Objects are remapped, arrays/lists and game classes copied, other library objects shared.</summary>
+		/// <summary>Objects are remapped, arrays/lists and the stand-ins' classes (EventDelegate in a prefab's button)
+		/// copied, other objects shared.</summary>
 		static object CopyValue(object v, Dictionary<object, object> map)
 		{
 			if (v == null) return null;
@@ -303,7 +289,7 @@ namespace UnityEngine
 				foreach (var e in (IList)v) nl.Add(CopyValue(e, map));
 				return nl;
 			}
-			if (!IsGameType(t)) return v;
+			if (t.Assembly != typeof(Host).Assembly) return v;
 			var n = RuntimeHelpers.GetUninitializedObject(t);
 			map[v] = n;
 			for (var bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
