@@ -92,8 +92,10 @@ public class ItemTests
 	[Fact]
 	public void OrbitItemsTakeEffectWhenPickedUpAndAreReleasedNextTurn()
 	{
-		var items = new[] { (MakeObstacles, "effect_attack_block"), (SpeedUpOrbits, "effect_attack_spin"), (SpeedUpTime, "effect_attack_speed"),
-			(SizeUpBall, "effect_attack_size"), (PlusHeart, ""), (BlinkBalls, "effect_attack_fade"), (SpeedDownBall, "effect_attack_crawl"), (EraseBalls, "") };
+		// Speed up comes last: it runs the computer's countdown four times as fast, its turn may time out, and
+		// the shot it had planned still goes off in a later turn.
+		var items = new[] { (MakeObstacles, "effect_attack_block"), (SpeedUpOrbits, "effect_attack_spin"), (SizeUpBall, "effect_attack_size"),
+			(PlusHeart, ""), (BlinkBalls, "effect_attack_fade"), (SpeedDownBall, "effect_attack_crawl"), (EraseBalls, ""), (SpeedUpTime, "effect_attack_speed") };
 		using (var server = Harness.Server()) {
 			Start(server);
 			var camera = GameObject.Find("GameCamera").GetComponent<Camera>();

@@ -85,6 +85,8 @@ public class LobbyTests
 			Assert.True(Harness.Until(() => State == PeerState.Logined), Harness.Output);
 
 			Assert.True(Harness.Match(), Harness.Output);
+			// On my turn the computer has nothing under way that could start a turn once the lobby is back.
+			Assert.True(Harness.Until(() => GameManager.gameState == GameState.MyTurn), Harness.Output);
 			Harness.Do("key escape");
 			Harness.Do("wait 0.1");
 			Assert.Null(GameObject.Find("GeneralPopup"));
