@@ -127,8 +127,8 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 			// speed, then hands running time over to the received value.
 			if (Quaternion.Angle(_thisTransform.localRotation, _to) > 0f) {
 				var distCovered = (Time.time - _syncStartedAt) * _syncSpeed; // 이동한 거리
-				// Fraction of the rotation done. If _from equals _to, _syncAngle is 0 and this is
-				// NaN, which is why the NaN check below exists.
+				// Fraction of the rotation done. The rotation still differs from _to here, so
+				// _syncAngle is not 0; the NaN check below stays as a guard.
 				var currentAngle = distCovered / _syncAngle; // 얼마만큼 진행했는지 비율 계산
 				var newQ = Quaternion.Lerp (_from, _to, currentAngle);
 				if(!GameUtils.IsNaN(newQ))
