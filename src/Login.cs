@@ -90,9 +90,10 @@ public class Login : Peldaro.MonoBehaviour
             if(!string.IsNullOrEmpty(noticeTitle))
             {
                 var message = (string)json["message"];
-                // A notice marked with this tag sets a flag meant to let the player continue.
+                // A notice stops the login here, unless it is marked with this tag.
                 _ignoreNoticeFlag = message.Contains("#PASSTHROUGH#");
                 _popupManager.showOneButtonPopup(message, "Close", new EventDelegate(ReloadScene));
+                if (!_ignoreNoticeFlag) yield break;
             }
 
             PeldaroNetwork.LobbyServerIpAddress = (string)json["ipAddress"];

@@ -73,6 +73,17 @@ public class LoginTests
 			Harness.Player(server);
 			Assert.True(Harness.Until(() => Harness.Text("PopupBodyLabel") == "Down at noon"), Harness.Output);
 			Assert.Equal("Close", Harness.Text("PopupButtonCenterLabel"));
+			// The notice stops the login: no LOGIN, no lobby; Close reloads Login, which asks again.
+			Assert.False(Harness.Until(() => Harness.Logged(" LOGIN") || GameObject.Find("Game") != null, 3), Harness.Output);
+			Assert.Equal("Down at noon", Harness.Text("PopupBodyLabel"));
+			Harness.Do("tap PopupButtonCenter");
+			Assert.True(Harness.Until(() => Harness.Output.Split("masterInfo:").Length == 3 && Harness.Text("PopupBodyLabel") == "Down at noon"), Harness.Output);
+			Assert.False(Harness.Logged(" LOGIN"), Harness.Output);
+		}
+
+		using (var server = Harness.Server(o => o.Notice = "Down at noon #PASSTHROUGH#")) {
+			Harness.Player(server);
+			Assert.True(Harness.Lobby(), Harness.Output);
 		}
 
 		using (var server = Harness.Server(o => o.MinVersion = "0.3.10")) {
