@@ -330,7 +330,9 @@ public class Game : Peldaro.MonoBehaviour
                 HandleUseItem(obj);
             } else if (cmd == "DELOBJ"){
                 var go = GameObject.Find((string)obj["objectName"]);
-                HandleDelObject(go);
+                if (go != null) {
+                    HandleDelObject(go);
+                }
             } else {
                 Debug.LogError("cmd: " + cmd);
             }

@@ -247,6 +247,21 @@ public class BoardRuleTests
 			Assert.Equal(1, Lines("Error: cmd: AtNow"));
 			Assert.Empty(orbitQueue);
 
+			// A DELOBJ whose object is gone is dropped; the USEITEM behind it is still applied.
+			var del = Cmd("DELOBJ");
+			del["objectName"] = "Gone";
+			var use = Cmd("USEITEM");
+			use["itemType"] = (int)GameItemTypes.PlusTime;
+			use["playerId"] = PeldaroNetwork.PlayerId;
+			var plusTime = typeof(Game).GetField("_itemPlusTimeCount", Private);
+			var count = (int)plusTime.GetValue(game);
+			orbitQueue[now - 1] = new List<BSONObject> { del, use };
+			Host.Step(1 / 60f);
+			Host.Step(1 / 60f);
+			Assert.Empty(orbitQueue);
+			Assert.Equal(count - 1, (int)plusTime.GetValue(game));
+			Assert.DoesNotContain("Exception", Harness.Output);
+
 			var timeQueue = (SortedDictionary<float, List<BSONObject>>)typeof(Game).GetField("_timeBaseDelayedMessageDic", Private).GetValue(game);
 			timeQueue[Time.time - 1] = new List<BSONObject> { Cmd("CHANGETURN"), Cmd("STARTTURN") };
 			Host.Step(1 / 60f);
