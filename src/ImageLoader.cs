@@ -24,7 +24,8 @@ public class ImageLoader : MonoBehaviour {
 			texture.mainTexture = (Texture)Resources.Load ("defaultProfile", typeof(Texture));
 			yield return null;
 		} else {
-			uHashCode = (uint)url.GetHashCode ();
+			uHashCode = 2166136261;
+			foreach (char c in url) uHashCode = (uHashCode ^ c) * 16777619;
 			filePath = Application.persistentDataPath + "/" + uHashCode.ToString () + ".png";
 
 			if (imageCache.ContainsKey (url)) {

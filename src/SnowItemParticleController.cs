@@ -38,7 +38,7 @@ public class SnowItemParticleController : MonoBehaviour
 				int j = i;
 				int num = 0;
 				if(j > 50)
-					num = 100 - (i % 100);
+					num = 100 - i;
 				else
 					num = (i % 100);
 

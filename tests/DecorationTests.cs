@@ -163,8 +163,8 @@ public class DecorationTests
 		Assert.True(snow.activeSelf);
 		for (int frame = 1; frame <= 101; frame++) {
 			Host.Step(0.02f);
-			if (frame == 50 || frame == 75) {
-				var num = frame == 50 ? 50 : 25;
+			if (frame == 50 || frame == 75 || frame == 100) {
+				var num = frame == 50 ? 50 : 100 - frame;
 				Assert.All(controller.particleSystems, p => Assert.Equal(num / 2, p.maxParticles));
 				Assert.All(controller.particleSystems, p => Assert.Equal(num / 50f, p.startColor.a));
 			}

@@ -168,7 +168,6 @@ public class UiPartsTests
 		});
 		try {
 			var url = "http://127.0.0.1:" + port + "/profile/" + System.Guid.NewGuid() + ".png";
-			var file = Path.Combine(Host.DataPath, (uint)url.GetHashCode() + ".png");
 			UITexture Load()
 			{
 				var texture = Child(null, "Picture").AddComponent<UITexture>();
@@ -181,6 +180,7 @@ public class UiPartsTests
 			}
 
 			var downloaded = Load();
+			var file = Assert.Single(Directory.GetFiles(Host.DataPath, "*.png"));
 			Assert.Equal(image, ((Texture2D)downloaded.mainTexture).EncodeToPNG());
 			Assert.Equal(image, File.ReadAllBytes(file));
 			Assert.Equal(1, requests);
@@ -193,6 +193,11 @@ public class UiPartsTests
 			Assert.Equal(new byte[] { 1 }, ((Texture2D)fromFile.mainTexture).EncodeToPNG());
 			Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(file));
 			Assert.Equal(1, requests);
+
+			// The file is named after a hash of the url that is the same in every run.
+			File.WriteAllBytes(Path.Combine(Host.DataPath, "3343044102.png"), new byte[] { 2 });
+			url = "http://127.0.0.1:1/profile.png";
+			Assert.Equal(new byte[] { 2 }, ((Texture2D)Load().mainTexture).EncodeToPNG());
 		} finally {
 			http.Close();
 		}
