@@ -49,7 +49,9 @@ public class MatchTests
 			bool won = GameManager.MyHeartCount > 0;
 			Assert.True(won || GameManager.OppHeartCount > 0);
 			Harness.Do("wait 1");
-			Assert.Equal(won ? "10" : "0", Harness.Text("GameOverCoinCountLabel"));
+			// The reward is the match's coins, and 10 more for a win.
+			var reward = (GameManager.Coin + (won ? 10 : 0)).ToString("#,##0");
+			Assert.Equal(reward, Harness.Text("GameOverCoinCountLabel"));
 			Assert.Equal(won ? -200f : 20000f, GameObject.Find("GameOverWin").transform.localPosition.y);
 			Assert.NotNull(GameObject.Find("FreeItemButton"));
 
@@ -57,7 +59,7 @@ public class MatchTests
 			Assert.True(Harness.Lobby(), Harness.Output);
 			Assert.Equal(2, Regex.Matches(Harness.Output, "^server: \\S+ LOGIN", RegexOptions.Multiline).Count);
 			Assert.Equal(won ? "1" : "0", Harness.Text("WonCountLabel"));
-			Assert.Equal(won ? "10" : "0", Harness.Text("CoinCountLabel"));
+			Assert.Equal(reward, Harness.Text("CoinCountLabel"));
 			Harness.Do("wait 1");
 			Assert.Null(GameObject.Find("GameOverPopup"));
 		}

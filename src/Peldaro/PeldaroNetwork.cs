@@ -252,6 +252,7 @@ public static class PeldaroNetwork
 		var d = Doc("CHANGETURN");
 		d["ai"] = true;
 		d["playerId"] = myTurn ? PlayerId : 3 - PlayerId;
+		d["coin"] = GameManager.Coin;
 		Put(d, "sateInfo", sateInfo);
 		Put(d, "itemInfo", itemObj);
 		d["gameOverType"] = (int)gameOverType;

@@ -419,10 +419,11 @@ namespace GameServer
 			foreach (var p in Players(s.Room)) Reply(p, d);
 		}
 
-		// CHANGETURN {ai, playerId (shooter), sateInfo, itemInfo, gameOverType} answered to the sender only.
+		// CHANGETURN {ai, playerId (shooter), coin, sateInfo, itemInfo, gameOverType} answered to the sender only.
 		void ChangeAITurn(Session s, BSONObject req)
 		{
 			var room = s.Room;
+			s.Coin = (int)req["coin"];
 			int shooter = (int)req["playerId"];
 			var d = Doc("CHANGETURN");
 			d["ai"] = true;
