@@ -115,29 +115,34 @@ public class ShopTests
 	[Fact]
 	public void PurchaseStaysPendingUntilTheServerConfirmsAndIsResentOnTheNextOpen()
 	{
-		using (var server = Harness.Server()) {
+		// The store's receipt check accepts only what the market stand-in's test purchase paid.
+		using (var server = Harness.Server(o => o.ReceiptCheck = receipt => receipt.StartsWith("token-"))) {
 			var data = Harness.NewData();
 			Harness.Player(server, data);
 			Assert.True(Harness.Lobby(), Harness.Output);
+			// An entry whose receipt the check refuses is sent when the shop opens, and is neither credited nor dropped.
+			const string unpaid = "sfake-1!no-receipt!SLOW_ORBIT_10_PACK";
+			PeldaroStoreManager.insertPendingTransaction("sfake-1", "no-receipt", "SLOW_ORBIT_10_PACK");
 			OpenShop();
 			StoreInventory.TestPurchase("slow_orbit_10", "order-1");
-			Assert.Equal("order-1!token-order-1!SLOW_ORBIT_10_PACK", PlayerPrefs.GetString("PendingTransaction"));
+			Assert.Equal(unpaid + "#order-1!token-order-1!SLOW_ORBIT_10_PACK", PlayerPrefs.GetString("PendingTransaction"));
 			Assert.True(Harness.Until(() => Harness.Text("PopupBodyLabel") == "Thank you for purchasing."), Harness.Output);
 			Assert.Equal("x13", Harness.Text("SlowOrbitCountLabel"));
-			Assert.Equal("", PlayerPrefs.GetString("PendingTransaction"));
+			Assert.Equal(unpaid, PlayerPrefs.GetString("PendingTransaction"));
 
 			// With the shop closed nobody confirms: the record stays, and the next start's shop re-sends it.
 			CloseShop();
 			StoreInventory.TestPurchase("plus_time_10_40", "order-2");
 			Assert.True(Harness.Until(() => PeldaroNetwork.ItemPlusTimeCount == 43), Harness.Output);
-			Assert.Equal("order-2!token-order-2!PLUS_TIME_40_PACK", PlayerPrefs.GetString("PendingTransaction"));
+			Assert.Equal(unpaid + "#order-2!token-order-2!PLUS_TIME_40_PACK", PlayerPrefs.GetString("PendingTransaction"));
 
 			Harness.Player(server, data);
 			Assert.True(Harness.Lobby(), Harness.Output);
 			OpenShop();
 			Assert.True(Harness.Until(() => Harness.Text("PopupBodyLabel") == "Your item is updated"), Harness.Output);
-			Assert.Equal("", PlayerPrefs.GetString("PendingTransaction"));
+			Assert.Equal(unpaid, PlayerPrefs.GetString("PendingTransaction"));
 			Assert.Equal("x43", Harness.Text("PlusTimeCountLabel"));
+			Assert.Equal("x13", Harness.Text("SlowOrbitCountLabel"));
 		}
 	}
 

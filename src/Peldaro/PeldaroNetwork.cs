@@ -181,6 +181,7 @@ public static class PeldaroNetwork
 	{
 		var d = Doc("BUYITEM");
 		d["productId"] = productId;
+		d["receipt"] = receipt;
 		d["orderId"] = orderId;
 		Send(d);
 	}

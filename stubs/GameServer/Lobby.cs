@@ -1,4 +1,5 @@
 // Stand-in for the game's servers: users, quick matches, invitations, game rooms, purchases and ad rewards, kept in memory.
+// A purchase is credited only when ServerOptions.ReceiptCheck accepts its receipt, which refuses unless a test sets it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,7 +115,7 @@ namespace GameServer
 			case "INVITE": Invite(s, (int)req["userId"]); break;
 			case "ACCEPT": Accept(s, (string)req["prepareKey"], (bool)req["accept"]); break;
 			case "CANCELINVITE": CancelInvite(s, (string)req["prepareKey"]); break;
-			case "BUYITEM": BuyItem(s, (string)req["productId"], (string)req["orderId"]); break;
+			case "BUYITEM": BuyItem(s, (string)req["productId"], (string)req["receipt"], (string)req["orderId"]); break;
 			case "WATCHAD": WatchAd(s, (string)req["itemCode"]); break;
 			case "SYNCTIME": var t = Doc("SYNCTIME"); t["serverTime"] = Now(); Reply(s, t); break;
 			case "SYNCTIMEACK": s.Rtt = Now() - (long)req["serverTime"]; break;
@@ -325,15 +326,15 @@ namespace GameServer
 			if (inv.To != null) Reply(inv.To, d);
 		}
 
-		// BUYITEM {productId, orderId}: credits the pack once per orderId (-301 after that).
-		void BuyItem(Session s, string productId, string orderId)
+		// BUYITEM {productId, receipt, orderId}: credits the pack once per orderId (-301 after that) whose receipt the check accepts.
+		void BuyItem(Session s, string productId, string receipt, string orderId)
 		{
 			var d = Doc("BUYITEM");
 			d["orderId"] = orderId;
 			d["productId"] = productId;
 			int count;
 			if (_creditedOrders.Contains(orderId)) d["status"] = -301;
-			else if (productId == null || !PackCounts.TryGetValue(productId, out count)) d["status"] = -3;
+			else if (productId == null || !PackCounts.TryGetValue(productId, out count) || !_options.ReceiptCheck(receipt)) d["status"] = -3;
 			else {
 				_creditedOrders.Add(orderId);
 				if (productId.StartsWith("slow")) s.User.SlowOrbit += count;

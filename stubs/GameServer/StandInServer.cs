@@ -21,6 +21,9 @@ namespace GameServer
 		public string Notice;                 // master info title/message when set
 		public string MinVersion = "0.0.0";
 		public double AiWait = 3;             // seconds a lone quick start waits before the computer plays
+		// The store's check of a purchase receipt: billing is not rebuilt, so it refuses every receipt.
+		// No option sets it; only a test's own in-process call may.
+		public Func<string, bool> ReceiptCheck = receipt => false;
 
 		public static ServerOptions Parse(string[] args)
 		{
