@@ -1,5 +1,5 @@
 /// <summary>
-/// One tracked build of the app: its version text (index, its place in TrackedBundleVersion.history, is not kept).
+/// One tracked build of the app: its version text.
 /// </summary>
 public class TrackedBundleVersionInfo {
     public readonly string version;

@@ -1,21 +1,10 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 public class DecorationTests
 {
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static void Run(float seconds, float dt = 0.05f)
-	{
-		for (float t = 0; t < seconds - 1e-4f; t += dt) Host.Step(dt);
-	}
-
 	static float Turned(Transform t, System.Action during)
 	{
 		var before = t.localRotation.eulerAngles.z;
@@ -50,8 +39,8 @@ public class DecorationTests
 			var result = GameObject.Find("GameOverWinParticleBox").transform.parent.localPosition.y < 0 ? "Win" : "Lose";
 			var box = GameObject.Find("GameOver" + result + "ParticleBox").transform;
 			Harness.Do("wait 1");
-			Assert.InRange(box.childCount, 4, 7);
-			var drop = box.GetChild(0);
+			Assert.InRange(box.Cast<Transform>().Count(), 4, 7);
+			var drop = box.Cast<Transform>().First();
 			Assert.Equal("BoxParticle(Clone)", drop.name);
 			var y = drop.localPosition.y;
 			Harness.Do("wait 0.5");

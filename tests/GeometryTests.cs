@@ -17,13 +17,8 @@ public class GeometryTests
 		return (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
 	}
 
-	[Fact]
-	public void TriangulatesASquareIntoIndexTriples()
-	{
-		Assert.Equal(new[] { 3, 2, 1, 1, 0, 3 }, Triangulate.Points(Polygon(0, 0, 1, 0, 1, 1, 0, 1)));
-	}
-
 	[Theory]
+	[InlineData(new float[] { 0, 0, 1, 0, 1, 1, 0, 1 }, 1f)]                        // square
 	[InlineData(new float[] { 0, 0, 4, 0, 5, 3, 2, 5, -1, 3 }, 21f)]               // convex pentagon
 	[InlineData(new float[] { 0, 0, 2, 0, 2, 1, 1, 1, 1, 2, 0, 2 }, 3f)]             // concave L
 	[InlineData(new float[] { 0, 2, 1, 2, 1, 1, 2, 1, 2, 0, 0, 0 }, 3f)]             // the L given clockwise

@@ -56,16 +56,38 @@ public static class Harness
 		Session.Execute(command, false);
 	}
 
-	/// <summary>Steps frames, giving the network a moment between them, until the condition holds.</summary>
-	public static bool Until(Func<bool> condition, double seconds = 30)
+	/// <summary>
+	/// Steps frames, giving the network a moment between them, until the condition holds; live: in
+	/// real time (60 fps), as the other player runs; every quarter second runs every (if given).
+	/// </summary>
+	public static bool Until(Func<bool> condition, double seconds = 30, bool live = false, Action every = null)
 	{
 		var end = DateTime.UtcNow.AddSeconds(seconds);
+		var next = DateTime.UtcNow;
 		while (!condition()) {
 			if (DateTime.UtcNow > end) return false;
-			Do("wait 0.0167");
+			if (every != null && DateTime.UtcNow >= next) {
+				every();
+				next = DateTime.UtcNow.AddSeconds(0.25);
+			}
+			Session.Execute("wait 0.0167", live);
 			Thread.Sleep(1);
 		}
 		return true;
+	}
+
+	/// <summary>A new object, under parent when given.</summary>
+	public static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent.transform;
+		return go;
+	}
+
+	/// <summary>Steps frames of dt for that many seconds.</summary>
+	public static void Run(float seconds, float dt = 0.05f)
+	{
+		for (float t = 0; t < seconds - 1e-4f; t += dt) Host.Step(dt);
 	}
 
 	/// <summary>Login scene through to the lobby, logged in.</summary>

@@ -35,7 +35,8 @@ public class MatchTests
 			Assert.True(Harness.Until(() => {
 				if (GameManager.gameState == GameState.MyTurn) Harness.Do("tap ShootButton");
 				foreach (Transform t in GameObject.Find("ParticleCircle").transform) {
-					var coin = t.childCount > 0 ? ":" + t.GetChild(0).GetComponentInChildren<UILabel>().text : "";
+					var child = t.Cast<Transform>().FirstOrDefault();
+					var coin = child != null ? ":" + child.GetComponentInChildren<UILabel>().text : "";
 					grades.Add(t.GetComponent<UILabel>().text + coin);
 				}
 				return GameObject.Find("GameOverPopup") != null;

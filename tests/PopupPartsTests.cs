@@ -2,6 +2,7 @@ using System.IO;
 using Kernys.Bson;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 public class PopupPartsTests
 {
@@ -11,13 +12,6 @@ public class PopupPartsTests
 		Host.DataPath = Harness.NewData();
 		Scenes.Register();
 		return new GameObject("UIRoot");
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
 	}
 
 	static void Frames(int n)
@@ -111,17 +105,16 @@ public class PopupPartsTests
 		manager.CloseAfterCheck();
 		Frames(1);
 		Assert.True(eula);
-		var warning = Object.FindObjectsOfType<TwoButtonPopupManager>();
-		Assert.Single(warning);
-		Assert.Same(root.transform, warning[0].transform.parent);
-		Assert.Equal(15, warning[0].GetComponent<UIPanel>().depth);
-		Assert.Equal("게임약관과 개인정보 취급방침에 모두 동의가 필요합니다.", Part<UILabel>(warning[0].gameObject, "Popup/BodyLabel").text);
+		var warning = (Component)Assert.Single(Object.FindObjectsOfType(typeof(TwoButtonPopupManager)));
+		Assert.Same(root.transform, warning.transform.parent);
+		Assert.Equal(15, warning.GetComponent<UIPanel>().depth);
+		Assert.Equal("게임약관과 개인정보 취급방침에 모두 동의가 필요합니다.", Part<UILabel>(warning.gameObject, "Popup/BodyLabel").text);
 
 		manager.OnAgreePrivacyPolicy();
 		Assert.Equal(1f, privacy.alpha);
 		manager.CloseAfterCheck();
 		Frames(1);
 		Assert.False(eula);
-		Assert.Single(Object.FindObjectsOfType<TwoButtonPopupManager>());
+		Assert.Single(Object.FindObjectsOfType(typeof(TwoButtonPopupManager)));
 	}
 }

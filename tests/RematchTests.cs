@@ -79,7 +79,7 @@ public class RematchTests
 			// I resign: my result carries the penalty (no free item), the winner is told I left.
 			int mark = other.Mark;
 			Resign();
-			Assert.True(Live.Until(OverInLobby), Harness.Output);
+			Assert.True(Harness.Until(OverInLobby, 20, true), Harness.Output);
 			Assert.Null(GameObject.Find("FreeItemButton"));
 			Assert.True(Live.Shows(other, "PopupBodyLabel: Your opponent left the game.", mark), other.Output);
 			Assert.True(Live.Shows(other, "GameOverCoinCountLabel", mark), other.Output);
@@ -87,36 +87,36 @@ public class RematchTests
 			// The winner invites me, then cancels.
 			mark = other.Mark;
 			other.Do("tap PlayAgainButton");
-			Assert.True(Live.Until(() => Harness.Text("RematchButton1Label") == "Accept" && other.Has("OnInvite:", mark)), Harness.Output + other.Output);
+			Assert.True(Harness.Until(() => Harness.Text("RematchButton1Label") == "Accept" && other.Has("OnInvite:", mark), 20, true), Harness.Output + other.Output);
 			Assert.Equal("Rematch", Harness.Text("RematchTitleLabel"));
 			Assert.Equal("'" + opp + "' wants to play again.\nDo you accept?", Harness.Text("RematchBodyLabel"));
 			other.Do("tap RematchButton2");
-			Assert.True(Live.Until(() => Harness.Text("RematchBodyLabel") == opp + " cancelled match request"), Harness.Output);
+			Assert.True(Harness.Until(() => Harness.Text("RematchBodyLabel") == opp + " cancelled match request", 20, true), Harness.Output);
 			Assert.Null(GameObject.Find("RematchButton1"));
 			Assert.Null(GameObject.Find("RematchButton2"));
-			Assert.True(Live.Until(() => GameObject.Find("RematchPopup") == null), Harness.Output);
-			Live.Until(() => false, 1);   // the other side's popup finishes closing before it shows again
+			Assert.True(Harness.Until(() => GameObject.Find("RematchPopup") == null, 20, true), Harness.Output);
+			Harness.Until(() => false, 1, true);   // the other side's popup finishes closing before it shows again
 
 			// Invited again, I accept: a new match between us.
 			other.Do("tap PlayAgainButton");
-			Assert.True(Live.Until(() => Harness.Text("RematchButton1Label") == "Accept"), Harness.Output + other.Output);
+			Assert.True(Harness.Until(() => Harness.Text("RematchButton1Label") == "Accept", 20, true), Harness.Output + other.Output);
 			Harness.Do("tap RematchButton1");
 			Assert.Equal("Game is now starting", Harness.Text("RematchLoadingLabel"));
 			Assert.Null(GameObject.Find("RematchButton1"));
-			Assert.True(Live.Until(InMatch), Harness.Output + other.Output);
+			Assert.True(Harness.Until(InMatch, 20, true), Harness.Output + other.Output);
 			Assert.Equal(GameType.PvP, GameManager.gameType);
 
 			// I invite after losing again; the other declines.
 			mark = other.Mark;
 			Resign();
-			Assert.True(Live.Until(OverInLobby), Harness.Output);
+			Assert.True(Harness.Until(OverInLobby, 20, true), Harness.Output);
 			Assert.True(Live.Shows(other, "GameOverCoinCountLabel", mark), other.Output);
 			mark = other.Mark;
 			Harness.Do("tap PlayAgainButton");
 			Assert.Equal("Time for revenge!", Harness.Text("RematchLoadingLabel"));
-			Assert.True(Live.Until(() => other.Has("OnInvite:", mark)), other.Output);
+			Assert.True(Harness.Until(() => other.Has("OnInvite:", mark), 20, true), other.Output);
 			other.Do("tap RematchButton2");
-			Assert.True(Live.Until(() => Harness.Text("RematchBodyLabel") == "'" + opp + "' declined"), Harness.Output);
+			Assert.True(Harness.Until(() => Harness.Text("RematchBodyLabel") == "'" + opp + "' declined", 20, true), Harness.Output);
 			Assert.False(GameObject.Find("GameOverPopup").GetComponent<GameOverPopupManager>().PlayAgainButton.isEnabled);
 		}
 	}

@@ -1,4 +1,3 @@
-using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -6,26 +5,10 @@ using Xunit;
 /// <summary>The in-process player stepped in real time (60 fps), as the other player runs.</summary>
 static class Live
 {
-	/// <summary>Steps frames until the condition holds; every quarter second runs every (if given).</summary>
-	public static bool Until(Func<bool> condition, double seconds = 20, Action every = null)
-	{
-		var end = DateTime.UtcNow.AddSeconds(seconds);
-		var next = DateTime.UtcNow;
-		while (!condition()) {
-			if (DateTime.UtcNow > end) return false;
-			if (every != null && DateTime.UtcNow >= next) {
-				every();
-				next = DateTime.UtcNow.AddSeconds(0.25);
-			}
-			Session.Execute("wait 0.016", true);
-		}
-		return true;
-	}
-
 	/// <summary>Until the other player's `show` prints the fragment (after mark).</summary>
 	public static bool Shows(OtherPlayer other, string fragment, int mark, double seconds = 20)
 	{
-		return Until(() => other.Has(fragment, mark), seconds, () => other.Do("show"));
+		return Harness.Until(() => other.Has(fragment, mark), seconds, true, () => other.Do("show"));
 	}
 
 	/// <summary>Both players in the lobby, both quick start, until the match has begun here.</summary>
@@ -33,10 +16,10 @@ static class Live
 	{
 		Harness.Player(server);
 		Assert.True(Harness.Lobby(), Harness.Output);
-		Assert.True(Until(() => other.Has("Time: ")), other.Output);
+		Assert.True(Harness.Until(() => other.Has("Time: "), 20, true), other.Output);
 		other.Do("tap QuickStartButton");
 		Harness.Do("tap QuickStartButton");
-		Assert.True(Until(() => GameManager.gameState == GameState.MyTurn || GameManager.gameState == GameState.OppTurn),
+		Assert.True(Harness.Until(() => GameManager.gameState == GameState.MyTurn || GameManager.gameState == GameState.OppTurn, 20, true),
 			Harness.Output + other.Output);
 		Assert.Equal(GameType.PvP, GameManager.gameType);
 	}
@@ -58,10 +41,10 @@ public class TwoPlayerTests
 		using (var server = Harness.Server(o => o.AiWait = 60))
 		using (var other = new OtherPlayer(server)) {
 			Live.Match(server, other);
-			Assert.True(Live.Until(() => {
+			Assert.True(Harness.Until(() => {
 				if (GameManager.gameState == GameState.MyTurn) Harness.Do("tap ShootButton");
 				return GameObject.Find("GameOverPopup") != null && other.Has("-----winnerId");
-			}, 40, () => other.Do("tap ShootButton")), Harness.Output + other.Output);
+			}, 40, true, () => other.Do("tap ShootButton")), Harness.Output + other.Output);
 
 			// The other side's shots were replayed here after the orbit sync.
 			Assert.True(Harness.Logged("doneSyncOrbit: 0") && Harness.Logged("ShootOppSate"), Harness.Output);
@@ -81,9 +64,9 @@ public class TwoPlayerTests
 		using (var other = new OtherPlayer(server)) {
 			Live.Match(server, other);
 			other.Dispose();
-			Assert.True(Live.Until(() => Harness.Text("PopupBodyLabel") == "Your opponent left the game duto to network connection error."),
+			Assert.True(Harness.Until(() => Harness.Text("PopupBodyLabel") == "Your opponent left the game duto to network connection error.", 20, true),
 				Harness.Output);
-			Assert.True(Live.Until(() => GameObject.Find("GameOverPopup") != null), Harness.Output);
+			Assert.True(Harness.Until(() => GameObject.Find("GameOverPopup") != null, 20, true), Harness.Output);
 			var result = Live.Result(Harness.Output);
 			Assert.Equal(result[1], result[0]);
 			Assert.NotNull(GameObject.Find("FreeItemButton"));

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 public class UiPartsTests
 {
@@ -12,18 +13,6 @@ public class UiPartsTests
 	{
 		Host.Reset();
 		Host.DataPath = Harness.NewData();
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static void Run(float seconds)
-	{
-		for (float t = 0; t < seconds - 1e-4f; t += 0.05f) Host.Step(0.05f);
 	}
 
 	static Color Rgb(float r, float g, float b)

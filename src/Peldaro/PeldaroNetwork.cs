@@ -1,4 +1,5 @@
-// Own networking layer: PeldaroNetwork, the scripts' entry to the lobby and game servers; server messages are handed out on the main thread once a frame.
+// Own networking layer: PeldaroNetwork, the scripts' entry to the lobby and game servers; server
+// messages are handed out on the main thread once a frame.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -8,11 +9,15 @@ using UnityEngine;
 
 public static class PeldaroNetwork
 {
-	// Set by Login from the master info.
+	/// <summary>
+	/// Set by Login from the master info.
+	/// </summary>
 	public static string LobbyServerIpAddress;
 	public static int LobbyServerPort;
 
-	// The user: Login sets the key and name; the server's replies set the rest.
+	/// <summary>
+	/// The user: Login sets the key and name; the server's replies set the rest.
+	/// </summary>
 	public static string metaKey;
 	public static string userName;
 	public static string profileImageUrl;
@@ -29,10 +34,14 @@ public static class PeldaroNetwork
 	public static int ItemPlusTimeCount;
 	public static int ItemInvincibleCount;
 
-	// Set by the scripts around a disconnect they make on purpose.
+	/// <summary>
+	/// Set by the scripts around a disconnect they make on purpose.
+	/// </summary>
 	public static bool Reconnecting;
 
-	// 1 or 2 in the current game (the human is 1 against the computer).
+	/// <summary>
+	/// 1 or 2 in the current game (the human is 1 against the computer).
+	/// </summary>
 	public static int PlayerId { get; private set; }
 
 	public static readonly PeldaroPeer peldaroPeer = new PeldaroPeer();
@@ -61,7 +70,10 @@ public static class PeldaroNetwork
 
 	// ---- connections ----
 
-	// False while a lobby connect is under way (or no lobby address is known); any other connection is dropped silently.
+	/// <summary>
+	/// False while a lobby connect is under way (or no lobby address is known); any other
+	/// connection is dropped silently.
+	/// </summary>
 	public static bool ConnectToLobbyServer()
 	{
 		if (peldaroPeer.State == PeerState.ConnectingToLobbyServer || string.IsNullOrEmpty(LobbyServerIpAddress)) return false;
@@ -69,7 +81,9 @@ public static class PeldaroNetwork
 		return true;
 	}
 
-	// Connects to the game server named by the last QUICKSTART or ACCEPT reply.
+	/// <summary>
+	/// Connects to the game server named by the last QUICKSTART or ACCEPT reply.
+	/// </summary>
 	public static void ConnectToGameServer()
 	{
 		if (_gameServerIpAddress == null) return;
@@ -87,7 +101,9 @@ public static class PeldaroNetwork
 		peldaroPeer.State = state;
 	}
 
-	// Closes the current connection; OnDisconnected follows on the next frame.
+	/// <summary>
+	/// Closes the current connection; OnDisconnected follows on the next frame.
+	/// </summary>
 	public static void Disconnect()
 	{
 		var c = peldaroPeer.Current;
@@ -131,7 +147,9 @@ public static class PeldaroNetwork
 		return true;
 	}
 
-	// With socialMetaKey the account moves to that key (a guest signing in); later logins use it.
+	/// <summary>
+	/// With socialMetaKey the account moves to that key (a guest signing in); later logins use it.
+	/// </summary>
 	public static void Login(string socialMetaKey = null)
 	{
 		var d = Doc("LOGIN");
@@ -202,7 +220,10 @@ public static class PeldaroNetwork
 		SendIn(d, PeerState.ConnectedToGameServer, PeerState.JoiningGame);
 	}
 
-	// Asks the server for a clock round trip; it uses the round trip for the delays of relayed turns and items.
+	/// <summary>
+	/// Asks the server for a clock round trip; it uses the round trip for the delays of relayed
+	/// turns and items.
+	/// </summary>
 	public static void SyncTime()
 	{
 		Send(Doc("SYNCTIME"));
@@ -244,8 +265,10 @@ public static class PeldaroNetwork
 		Send(d);
 	}
 
-	// A turn of a game against the computer; myTurn: the shooter is this player, else the computer.
-	// The server answers with the shooter, the satellite and item and the game over only.
+	/// <summary>
+	/// A turn of a game against the computer; myTurn: the shooter is this player, else the computer.
+	/// The server answers with the shooter, the satellite and item and the game over only.
+	/// </summary>
 	public static void ChangeAITurn(float runningTime, bool myTurn, Vector3 position, int orbitIndex, int sateIndex,
 		bool success, BSONObject sateInfo, BSONObject itemObj, int myTimeout, int oppOrbitIndex,
 		BSONArray destroyedObjects, BSONArray additionalSates, GameOverType gameOverType)
@@ -260,7 +283,9 @@ public static class PeldaroNetwork
 		Send(d);
 	}
 
-	// usedAt is the orbits' running time now; the server relays the item to both sides with a delay.
+	/// <summary>
+	/// usedAt is the orbits' running time now; the server relays the item to both sides with a delay.
+	/// </summary>
 	public static void UseItem(int itemIndex, GameItemTypes itemType, int orbitIndex, BSONArray satellites, int playerId)
 	{
 		var d = Doc("USEITEM");
@@ -281,7 +306,9 @@ public static class PeldaroNetwork
 		Send(d);
 	}
 
-	// Goes out only in a joined or started game.
+	/// <summary>
+	/// Goes out only in a joined or started game.
+	/// </summary>
 	public static bool GameOver(GameOverType type)
 	{
 		var state = peldaroPeer.State;
@@ -381,7 +408,8 @@ public static class PeldaroNetwork
 		}
 		string name;
 		if (_messageNames.TryGetValue(cmd, out name)) HandOut(name, c.Type, doc);
-		// A declined invitation is handed out while still inviting, so the popup can tell it from a late answer.
+		// A declined invitation is handed out while still inviting, so the popup can tell it from a
+		// late answer.
 		if (declined) peldaroPeer.State = PeerState.Logined;
 	}
 
@@ -417,8 +445,9 @@ public static class PeldaroNetwork
 		}
 	}
 
-	// To every active, enabled Peldaro.MonoBehaviour with a method of that name (private included):
-	// with the ServerConnection or the document if it takes one parameter, with nothing if it takes none.
+	// To every active, enabled Peldaro.MonoBehaviour with a method of that name (private
+	// included): with the ServerConnection or the document if it takes one parameter, with nothing
+	// if it takes none.
 	static void HandOut(string message, ServerConnection type, BSONObject doc)
 	{
 		foreach (Peldaro.MonoBehaviour receiver in UnityEngine.Object.FindObjectsOfType(typeof(Peldaro.MonoBehaviour))) {

@@ -1,4 +1,5 @@
-// Own networking layer: the peer, its state and one TCP connection at a time (lobby or game server) with a reader thread queuing BSON frames.
+// Own networking layer: the peer, its state and one TCP connection at a time (lobby or game server)
+// with a reader thread queuing BSON frames.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -101,7 +102,9 @@ namespace Peldaro
 			}
 		}
 
-		// silent: no OnDisconnected; otherwise the closing is handed out on the next dispatch.
+		/// <summary>
+		/// silent: no OnDisconnected; otherwise the closing is handed out on the next dispatch.
+		/// </summary>
 		public void Close(bool silent)
 		{
 			if (_closed) return;

@@ -259,7 +259,7 @@ namespace UnityEngine
 
 		static void CopyFields(Component s, Component d, Dictionary<object, object> map)
 		{
-			if (s is Behaviour sb) ((Behaviour)d).isEnabled = sb.isEnabled;
+			if (s is Behaviour sb) ((Behaviour)d).enabledSelf = sb.enabledSelf;
 			for (var t = s.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (var f in t.GetFields(FieldFlags))
 					f.SetValue(d, CopyValue(f.GetValue(s), map));

@@ -45,7 +45,6 @@ namespace UnityEngine
 						if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
 			return list.ToArray();
 		}
-		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
 	}
 
 	public sealed class GameObject : Object
@@ -186,12 +185,12 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		internal bool isEnabled = true, awoken, isOn, started;
+		internal bool enabledSelf = true, awoken, isOn, started;
 
 		public bool enabled
 		{
-			get { return isEnabled; }
-			set { if (isEnabled == value) return; isEnabled = value; Sync(); }
+			get { return enabledSelf; }
+			set { if (enabledSelf == value) return; enabledSelf = value; Sync(); }
 		}
 
 		/// <summary>Awake on first activation; isOn follows the active-and-enabled state.</summary>
@@ -207,7 +206,7 @@ namespace UnityEngine
 				act = go.activeInHierarchy;
 			}
 			if (!act) Host.StopCoroutines(this);
-			isOn = act && isEnabled;
+			isOn = act && enabledSelf;
 		}
 	}
 

@@ -86,8 +86,6 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
 
 		/// <summary>Child by name or "A/B" path, active or not.</summary>
