@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: plain holders (audio, camera, 2D body and colliders, particles, animator, textures, text assets, curves).
+// Of 2D physics only trigger enters run (Host.Step sends OnTriggerEnter2D when two circle colliders start to overlap); nothing moves.
 using System;
 
 namespace UnityEngine
@@ -23,7 +24,7 @@ namespace UnityEngine
 		public Color backgroundColor;
 	}
 
-	/// <summary>No physics runs.</summary>
+	/// <summary>Nothing moves it.</summary>
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity;

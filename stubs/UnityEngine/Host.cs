@@ -49,7 +49,7 @@ namespace UnityEngine
 				if (go.transform.parent == null) SyncTree(go);
 		}
 
-		/// <summary>One frame: time, Start, Update, coroutines, end-of-frame destroys, level load.</summary>
+		/// <summary>One frame: time, Start, Update, trigger enters, coroutines, end-of-frame destroys, level load.</summary>
 		public static void Step(float deltaTime)
 		{
 			Time.deltaTime = deltaTime;
@@ -67,6 +67,7 @@ namespace UnityEngine
 			}
 			foreach (var b in behaviours.ToArray())
 				if (b.isOn && b.started && !b.destroyed) Call(b, "Update");
+			TriggerEnters();
 			foreach (var co in coroutines.ToArray())
 				if (!co.done && Time.frameCount > co.frame && Time.time >= co.resumeAt && (co.www == null || co.www.isDone)) Advance(co);
 
@@ -183,6 +184,27 @@ namespace UnityEngine
 			objects.RemoveAll(go => go.destroyed);
 			behaviours.RemoveAll(b => b.destroyed);
 			coroutines.RemoveAll(co => co.done);
+		}
+
+		static HashSet<(CircleCollider2D, CircleCollider2D)> touching = new HashSet<(CircleCollider2D, CircleCollider2D)>();
+
+		/// <summary>Two active, enabled circles on two objects, one a trigger and one object with a Rigidbody2D, that overlap now
+		/// and did not on the frame before: OnTriggerEnter2D(the other collider) to both objects. No Stay, Exit or collisions.</summary>
+		static void TriggerEnters()
+		{
+			var on = behaviours.OfType<CircleCollider2D>().Where(c => c.isOn && !c.destroyed).ToArray();
+			var now = new HashSet<(CircleCollider2D, CircleCollider2D)>();
+			for (int i = 0; i < on.Length; i++)
+				for (int j = i + 1; j < on.Length; j++)
+				{
+					CircleCollider2D a = on[i], b = on[j];
+					if (a.go == b.go || !a.isTrigger && !b.isTrigger || a.GetComponent<Rigidbody2D>() == null && b.GetComponent<Rigidbody2D>() == null
+						|| Vector3.Distance((Vector2)a.transform.position, (Vector2)b.transform.position) >= a.radius * a.transform.lossyScale.x + b.radius * b.transform.lossyScale.x
+						|| !now.Add((a, b)) || touching.Contains((a, b))) continue;
+					a.go.SendMessage("OnTriggerEnter2D", b);
+					b.go.SendMessage("OnTriggerEnter2D", a);
+				}
+			touching = now;
 		}
 
 		internal static void DestroyLater(Object obj) { pendingDestroy.Add(obj); }
