@@ -125,6 +125,43 @@ public class BoardRuleTests
 		}
 	}
 
+	[Fact]
+	public void ABallCrashesOnASatelliteOfAnOrbitItCrossesAndTheInvincibleBallRemovesIt()
+	{
+		using (var server = Harness.Server()) {
+			var game = Lobby(server);
+			// Four wins give level 3: orbits of 250 and 350.
+			var lobby = server.GetType().GetField("_lobby", Private).GetValue(server);
+			foreach (var user in ((System.Collections.IDictionary)lobby.GetType().GetField("_users", Private).GetValue(lobby)).Values)
+				user.GetType().GetField("Wins").SetValue(user, 4);
+			Assert.True(Harness.Match(), Harness.Output);
+			Assert.Equal(2, GameManager.CurrentOrbitCount);
+			foreach (var invincible in new[] { false, true }) {
+				Assert.True(Harness.Until(() => GameManager.gameState == GameState.MyTurn), Harness.Output);
+				if (invincible) {
+					Harness.Do("tap PItemUnbeatableBall");
+					Assert.True(Harness.Until(() => GameManager.GetFirstMySateOnSlot().GetComponent<UISprite>().spriteName == "ball_power", 5), Harness.Output);
+				}
+				// My ball goes to the inner orbit through a satellite on the outer one.
+				GameManager.StopOrbits();
+				var ball = GameManager.GetFirstMySateOnSlot().GetComponent<Satellite>();
+				ball.OrbitIndex = 0;
+				var sate = (GameObject)Call(game, "InitSatellite", 1, 9020, false, GameObject.Find("GamePanel").transform, GameManager.GetTargetPosition(true, 1));
+				sate.GetComponent<Satellite>().OnOrbit(true);
+				Harness.Do("tap ShootButton");
+				var destroyed = new List<string>();
+				for (int i = 0; i < 90 && GameManager.gameState == GameState.Shooting; i++) {
+					Host.Step(1 / 60f);
+					destroyed.AddRange(GameManager.GetDestroyedObjects().Select(o => (string)o["objectName"]));
+				}
+				Assert.Equal(GameState.OppTurn, GameManager.gameState);
+				Assert.Equal(invincible, ball.IsOnOrbit);
+				Assert.Equal(invincible, sate == null);
+				Assert.Equal(invincible, destroyed.Contains("Satellite9020"));
+			}
+		}
+	}
+
 	static void Orbits(params int[] radius)
 	{
 		GameManager.Initialize();
