@@ -199,8 +199,9 @@ namespace UnityEngine
 				{
 					CircleCollider2D a = on[i], b = on[j];
 					if (a.go == b.go || !a.isTrigger && !b.isTrigger || a.GetComponent<Rigidbody2D>() == null && b.GetComponent<Rigidbody2D>() == null
-						|| Vector3.Distance((Vector2)a.transform.position, (Vector2)b.transform.position) >= a.radius * a.transform.lossyScale.x + b.radius * b.transform.lossyScale.x
-						|| !now.Add((a, b)) || touching.Contains((a, b))) continue;
+						|| Vector3.Distance((Vector2)a.transform.position, (Vector2)b.transform.position) >= a.radius * a.transform.lossyScale.x + b.radius * b.transform.lossyScale.x) continue;
+					now.Add((a, b));
+					if (touching.Contains((a, b))) continue;
 					a.go.SendMessage("OnTriggerEnter2D", b);
 					b.go.SendMessage("OnTriggerEnter2D", a);
 				}
