@@ -130,21 +130,25 @@ public class BoardRuleTests
 	{
 		using (var server = Harness.Server()) {
 			var game = Lobby(server);
-			// Four wins give level 3: orbits of 250 and 350.
+			// Eight wins give level 5: orbits of 250, 330 and 410.
 			var lobby = server.GetType().GetField("_lobby", Private).GetValue(server);
 			foreach (var user in ((System.Collections.IDictionary)lobby.GetType().GetField("_users", Private).GetValue(lobby)).Values)
-				user.GetType().GetField("Wins").SetValue(user, 4);
+				user.GetType().GetField("Wins").SetValue(user, 8);
 			Assert.True(Harness.Match(), Harness.Output);
-			Assert.Equal(2, GameManager.CurrentOrbitCount);
+			Assert.Equal(3, GameManager.CurrentOrbitCount);
 			foreach (var invincible in new[] { false, true }) {
 				Assert.True(Harness.Until(() => GameManager.gameState == GameState.MyTurn), Harness.Output);
 				if (invincible) {
 					Harness.Do("tap PItemUnbeatableBall");
 					Assert.True(Harness.Until(() => GameManager.GetFirstMySateOnSlot().GetComponent<UISprite>().spriteName == "ball_power", 5), Harness.Output);
 				}
-				// My ball goes to the inner orbit through a satellite on the outer one.
-				GameManager.StopOrbits();
+				// The outer orbit turns over the waiting ball without crashing it.
 				var ball = GameManager.GetFirstMySateOnSlot().GetComponent<Satellite>();
+				Harness.Run(3, 1 / 60f);
+				Assert.Equal(GameState.MyTurn, GameManager.gameState);
+				Assert.Equal(ball.gameObject, GameManager.GetFirstMySateOnSlot());
+				// My ball goes to the inner orbit through a satellite on the middle one.
+				GameManager.StopOrbits();
 				ball.OrbitIndex = 0;
 				var sate = (GameObject)Call(game, "InitSatellite", 1, 9020, false, GameObject.Find("GamePanel").transform, GameManager.GetTargetPosition(true, 1));
 				sate.GetComponent<Satellite>().OnOrbit(true);

@@ -42,7 +42,7 @@ namespace GameServer
 	{
 		const double JoinTimeout = 10, InviteTimeout = 15, ComputerAcceptWait = 1.5;
 		// Orbit layouts (inner to outer); a level uses 1, 2 or 3 of them.
-		static readonly int[] Radius = { 250, 350, 450 }, DefaultSates = { 3, 4, 5 }, MaxSates = { 8, 10, 12 }, NextSates = { 2, 2, 3 },
+		static readonly int[] Radius = { 250, 330, 410 }, DefaultSates = { 3, 4, 5 }, MaxSates = { 8, 10, 12 }, NextSates = { 2, 2, 3 },
 			FastTime = { 4, 5, 6 }, SlowTime = { 8, 10, 12 }, ChangeInterval = { 2, -1, 3 }, Timeout = { 15, 18, 20 }, ChangeDirection = { 3, 2, -1 };
 		static readonly int[] RandomIntervals = { 1, 3, 2 }, RandomDirections = { 2, 1, 3 };
 		static readonly int[] OrbitItemTypes = { 0, 1, 100, 101, 102, 103, 104, 105 };
