@@ -181,8 +181,8 @@ public class PeldaroTweenManager : MonoBehaviour
 		tweenHeight.duration = duration;
 		tweenHeight.ResetToBeginning ();
 
-		// The height tween's old onFinished list is not cleared, so callbacks left there by
-		// tweenHeight still fire.
+		// Drops finish callbacks left by tweenHeight so they don't fire again on this run.
+		tweenHeight.onFinished.Clear ();
 		tweenHeight.PlayForward ();
 
 		TweenWidth tweenWidth = target.GetComponent<TweenWidth> ();
@@ -273,6 +273,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		tweenObj.from = from;
 		tweenObj.to = to;
 		tweenObj.style = style;
+		tweenObj.animationCurve = null;
 		tweenObj.method = method;
 		tweenObj.duration = duration;
 		tweenObj.delay = delay;
@@ -369,6 +370,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		tweenObj.duration = duration;
 		tweenObj.delay = delay;
 		tweenObj.style = style;
+		tweenObj.animationCurve = null;
 		tweenObj.method = method;
 		tweenObj.ResetToBeginning ();
 
@@ -443,6 +445,7 @@ public class PeldaroTweenManager : MonoBehaviour
 		tweenObj.duration = duration;
 		tweenObj.delay = delay;
 		tweenObj.style = style;
+		tweenObj.animationCurve = null;
 		tweenObj.method = method;
 		tweenObj.ResetToBeginning ();
 

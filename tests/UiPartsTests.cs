@@ -132,6 +132,36 @@ public class UiPartsTests
 		Assert.Equal("RollButton\nOnSelectWord\n", Harness.Output.Substring(logged).Replace("\r", ""));
 	}
 
+	// The popups' curve tweens and the counter's, satellites' and toggle's method tweens share one tween per kind on an object.
+	[Fact]
+	public void AMethodTweenAfterACurveTweenMovesPlainlyAndOnlyItsOwnCallbacksRun()
+	{
+		Fresh();
+		var go = Child(null, "Moving");
+		var widget = go.AddComponent<UIWidget>();
+		PeldaroTweenManager.tweenShake(go, 0.2f, Vector3.zero, new Vector3(10, 0, 0), null);
+		PeldaroTweenManager.tweenScale(go, 0.2f, AnimationCurveType.BounceOutType2, Vector3.one, null);
+		PeldaroTweenManager.tweenRotation(go, 0.2f, AnimationCurveType.BounceInType2, Vector3.zero, new Vector3(0, 0, 90), null);
+		Run(0.3f);
+		PeldaroTweenManager.tweenPosition(go, 1f, UITweener.Method.Linear, new Vector3(100, 0, 0));
+		PeldaroTweenManager.tweenScale(go, 1f, UITweener.Method.Linear, Vector3.zero, new Vector3(2, 2, 2), null);
+		PeldaroTweenManager.tweenRotation(go, 1f, UITweener.Method.Linear, Vector3.zero, new Vector3(0, 0, 40), null);
+		Run(0.5f);
+		Assert.Equal(50f, go.transform.localPosition.x, 0);
+		Assert.Equal(1f, go.transform.localScale.x, 1);
+		Assert.Equal(20f, go.transform.eulerAngles.z, 0);
+		Run(0.6f);
+		Assert.Equal(100f, go.transform.localPosition.x, 3);
+
+		int finished = 0;
+		PeldaroTweenManager.tweenHeight(go, 0.1f, UITweener.Method.Linear, 50, new EventDelegate(() => finished++));
+		Run(0.2f);
+		PeldaroTweenManager.tweenWidthAndHeight(go, 0.1f, UITweener.Method.Linear, 20, 30, null);
+		Run(0.2f);
+		Assert.Equal(1, finished);
+		Assert.Equal(new[] { 20, 30 }, new[] { widget.width, widget.height });
+	}
+
 	[Fact]
 	public void ImageLoaderDownloadsOnceThenServesFromMemoryAndFromItsFile()
 	{
