@@ -1158,7 +1158,7 @@ public class Game : Peldaro.MonoBehaviour
         if (go.CompareTag("Satellite")) {
             DestroySate(go, true);
         } else if (go.CompareTag("Obstacle")) {
-            DestroyObject(go);
+            DestroyObstacle(go);
         } else {
             Debug.LogError("Unexpected destroy objectName : " + go.name);
             Destroy(go);
@@ -1552,7 +1552,7 @@ public class Game : Peldaro.MonoBehaviour
         GameManager.RemoveFirstOppSateOnSlot();
         GameManager.ShiftOppSatesOnSlot();
 
-        var sateGo = InitSatellite(newOrbitIndex, newSateIndex, true, _gamePanelGo.transform, Vector3.zero);
+        var sateGo = InitSatellite(newOrbitIndex, newSateIndex, false, _gamePanelGo.transform, Vector3.zero);
         GameManager.AddSateToOppSlot(_gamePanelGo, sateGo, newOrbitIndex, newSateIndex);
 
         // When an effect stopped the orbits, my turn starts after a 1 second delay so the effect
@@ -1800,7 +1800,7 @@ public class Game : Peldaro.MonoBehaviour
         var orbitIndex = obstacleInfo["orbitIndex"];
         var point = new Vector3((float)(double)obstacleInfo["p.x"], (float)(double)obstacleInfo["p.y"],(float)(double)obstacleInfo["p.z"]);
         if (GameManager.TryAddObstacle((string)obstacleName, (int)orbitIndex, point)) {
-            int idx = UnityEngine.Random.Range(0, Obstracles.Length-1);
+            int idx = UnityEngine.Random.Range(0, Obstracles.Length);
             var obstacleGo = (GameObject)Instantiate(Obstracles[idx]);
             obstacleGo.transform.parent = GameObject.Find("Center" + (string)orbitIndex).transform;
             obstacleGo.transform.localPosition = point;

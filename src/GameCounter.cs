@@ -202,7 +202,7 @@ public class GameCounter : MonoBehaviour
     {
         float duration = 1.0f;
 
-        // Spreads the counting-up animation over about one second in total.
+        // One second spread over the added seconds is the step of the waits below.
         float waitUnit = duration/time;
         if (waitUnit < 0f)
         {
@@ -221,7 +221,7 @@ public class GameCounter : MonoBehaviour
 
         for(int i=from; i <= to; )
         {
-            var wait = uIndex<0 ? Mathf.Abs(uIndex)*waitUnit : uIndex == 0 ? 0 : waitUnit/uIndex;
+            var wait = uIndex<0 ? Mathf.Abs(uIndex)*waitUnit : uIndex == 0 ? 0 : uIndex*waitUnit;
             Debug.Log("IncreaseCounter uIndex:" + uIndex + ",waitUnit: "+ waitUnit +",i:" + i + ",wait:" + wait);
             if (_running)
                 break;

@@ -368,7 +368,7 @@ public class GameUtils {
 			var p2 = basePositions [(i == basePositions.Count - 1) ? 0 : i + 1].Key;
 
 			var distance = GetCircleDistance (p1, p2, radius);
-			if (distance > (_sateWidth * 2)) {
+			if (distance > (_sateWidth * 3)) {
 				return GetCenterPoint (p1, p2, radius);
 			}
 		}
@@ -403,7 +403,8 @@ public class GameUtils {
 
 		var distanceList = new List<KeyValuePair<Vector3, float>> ();
 		for (int i = 0; i < allPositions.Count; i++) {
-			var distance = GetCircleDistance (basePositions, allPositions [i], radius);
+			// An empty orbit leaves the whole ring as the gap.
+			var distance = basePositions.Count == 0 ? 2 * radius * Mathf.PI : GetCircleDistance (basePositions, allPositions [i], radius);
 
 
 			int index = 0;
@@ -498,7 +499,7 @@ public class GameUtils {
 				times.Add (runningTime + remainTime);
 			}
 		} else {
-			if (0 < currentAngle && currentAngle < baseAngle) {
+			if (0 < currentAngle && currentAngle < 360 - baseAngle) {
 				times.Add (runningTime + (limitTime * (currentAngle / 360.0f)));
 			}
 		}

@@ -239,7 +239,7 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 			foreach (Transform child in gameObject.transform)
 			{
 				if(child.gameObject.CompareTag("Satellite"))
-					PeldaroTweenManager.tweenColor(child.gameObject, 0.2f, 0.0f, gameObject.GetComponent<UISprite>().color, deactiveColor);
+					PeldaroTweenManager.tweenColor(child.gameObject, 0.2f, 0.0f, child.gameObject.GetComponent<UISprite>().color, deactiveColor);
 				else if(child.gameObject.CompareTag("Item"))
 				{
 					_game.DestroyObjectOnGame(child.gameObject);

@@ -340,7 +340,7 @@ public class BoardRuleTests
 			Harness.Do("wait 1");
 			Assert.Equal("13", Harness.Text("GameCounter"));
 			counter.AddTime(20);
-			Harness.Do("wait 4");
+			Harness.Do("wait 6");
 			Assert.InRange(int.Parse(Harness.Text("GameCounter")), 31, 33);
 		}
 	}

@@ -72,6 +72,17 @@ public class GeometryTests
 		Assert.Equal(8, orbit.Count);
 	}
 
+	// The computer aims at these spots, and an orbit's first visit reserves them, on an orbit a bomb may have emptied.
+	[Fact]
+	public void FreeSpotsOnAnEmptyOrbitLieOnItsRingAndLeaveTheOrbitAsItWas()
+	{
+		var orbit = new List<KeyValuePair<Vector3, string>>();
+		var spots = GameUtils.GetSortedAvailableCenterPositions(orbit, 300, 3);
+		Assert.Equal(3, spots.Distinct().Count());
+		Assert.All(spots, p => Assert.Equal(300f, p.magnitude, 2));
+		Assert.Empty(orbit);
+	}
+
 	static string Laps(int changeInterval, int[] intervals, int changeDirection, int[] directions, int laps)
 	{
 		bool fast = true, clockwise = true;
@@ -107,6 +118,7 @@ public class GeometryTests
 	[InlineData(0f, true, true, 0, new int[0], 0, new int[0], false)]
 	[InlineData(0f, true, false, 1, new int[0], 0, new int[0], false)]
 	[InlineData(30f, true, false, 0, new int[0], 0, new int[0], false)]
+	[InlineData(300f, true, false, 0, new int[0], 0, new int[0], false)]
 	[InlineData(300f, false, true, 1, new int[0], 1, new int[0], false)]
 	[InlineData(100f, true, false, 2, new int[0], 1, new int[0], true)]
 	[InlineData(100f, true, true, -1, new[] { 1, 3, 2 }, -1, new[] { 2, 1 }, false)]
@@ -120,6 +132,8 @@ public class GeometryTests
 				changeDirection, 0, directions, changeInterval, 0, intervals, 0, 0, fastTime, slowTime, 6, 0, south);
 			Assert.Equal(6, times.Count);
 			Assert.Equal(6, times.Distinct().Count());
+			// At one speed the orbit reaches any position within its first lap.
+			if (changeInterval == 0) Assert.True(times[0] < (fast ? fastTime : slowTime), "target " + target + " first at " + times[0] + " s");
 			foreach (var t in times) {
 				var angle = GameUtils.GetAngleAfter(t, baseAngle, fast, fastTime, slowTime, clockwise,
 					changeInterval, intervals, 0, changeDirection, directions, 0, 0, 0, 0);
