@@ -294,6 +294,7 @@ public static class Scenes
 		over.GameOverWinAstronaut = Add<Animator>(over.GameOverWinGo, "GameOverWinAstronaut");
 		over.GameOverLoseGo = Obj("GameOverLose", body);
 		over.GameOverLoseParticleBox = Box(over.GameOverLoseGo, "GameOverLoseParticleBox");
+		over.GameOverLoseAstronaut = Add<Animator>(over.GameOverLoseGo, "GameOverLoseAstronaut");
 		over.GameOverCoinCountLabel = Label(body, "GameOverCoinCountLabel");
 		over.freeItemButtonGO = Button(body, "FreeItemButton", On(over.OnClickGetFreeItem)).gameObject;
 		over.PlayAgainButton = Button(body, "PlayAgainButton", On(over.OnClickRematch));

@@ -99,6 +99,7 @@ public class GameOverPopupManager : PopupManager {
 			this.GameOverLoseGo.transform.localPosition = new Vector3(0, -200, 0);
 
 			this.GameOverLoseParticleBox.StartParticle();
+			this.GameOverLoseAstronaut.Play("AstronautLose");
 		}
 
 		this.GameOverCoinCountLabel.text = earnedCoin.ToString();

@@ -55,6 +55,10 @@ public class ImageLoader : MonoBehaviour {
 					texture.mainTexture = tex;
 				}
 
+				// A failed download is neither saved nor cached, so the next load asks again.
+				if (www.error != null)
+					yield break;
+
 				// Saved as PNG so the next run loads it from disk instead of the network.
 				byte[] bytes = tex.EncodeToPNG ();
 				File.WriteAllBytes (filePath, bytes);

@@ -292,13 +292,13 @@ public class ItemShopManager : PopupManager {
 	/// OnBuyItem. Without a reply within 10 seconds, a warning is shown.
 	/// </summary>
 	public void OnSoomlaPurchaseSuccess () {
+		// A reply to an earlier purchase must not count for this one.
+		didReceivePurchaseResult = false;
 		StartCoroutine(BuyItemTimeout ());
 	}
 
 	IEnumerator BuyItemTimeout () {
 		yield return new WaitForSeconds(10f);
-		// didReceivePurchaseResult is never reset in this class, so after the first OnBuyItem
-		// later timeouts never fire.
 		if (!didReceivePurchaseResult) {
 			setWaitingView(false);
 			lobbyPopupManager.showOneButtonPopup("Payment was successful but Marvel Marble was not able to update item count.\nPlease visit this shop minutes later. If it doesn't get updated, please contact customer service.", "OK", null);

@@ -37,6 +37,7 @@ public class LobbyPopupManager : MonoBehaviour {
 				sharePopup.gameObject.activeSelf ||
 				tutorialPopup.gameObject.activeSelf ||
 				gameOverPopup.gameObject.activeSelf ||
+				congratsPopup.gameObject.activeSelf ||
 				marketPopup.gameObject.activeSelf;
 	}
 

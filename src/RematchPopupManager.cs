@@ -46,6 +46,8 @@ public class RematchPopupManager : PopupManager
 
 	public void ShowRematchRequestPopup(int popupDepth, bool win, int userId, string userName)
 	{
+		// A key left by an earlier invitation is not this request's; OnInvite fills it.
+		_prepareKey = null;
 		CenterCancelButton ();
 		loadingIndicatorGO.SetActive(false);
 		showPopup (popupDepth);
@@ -216,6 +218,7 @@ public class RematchPopupManager : PopupManager
 	public void simulation() {
 		BSONObject obj = new BSONObject ();
 		obj ["accept"] = true;
+		obj ["ai"] = GameManager.gameType == GameType.AI;
 		this.OnAccept (obj);
 	}
 

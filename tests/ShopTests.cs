@@ -171,6 +171,11 @@ public class ShopTests
 			shop.OnBuyItem(new BSONObject { ["status"] = -301, ["orderId"] = "c" });
 			Assert.Equal("b!r!SLOW_ORBIT_10_PACK#d!r!SLOW_ORBIT_10_PACK", Pending());
 			Assert.Equal("Your item is updated", Harness.Text("PopupBodyLabel"));
+
+			// A paid purchase that the server never answers, after earlier answers, warns after 10 s.
+			shop.OnSoomlaPurchaseSuccess();
+			Harness.Do("wait 10.5");
+			Assert.StartsWith("Payment was successful", Harness.Text("PopupBodyLabel"));
 		}
 	}
 

@@ -180,6 +180,7 @@ public class UiPartsTests
 				while (true) {
 					var context = http.GetContext();
 					Interlocked.Increment(ref requests);
+					if (context.Request.Url.AbsolutePath == "/missing.png") context.Response.StatusCode = 404;
 					context.Response.OutputStream.Write(image, 0, image.Length);
 					context.Response.Close();
 				}
@@ -212,6 +213,13 @@ public class UiPartsTests
 			Assert.Equal(new byte[] { 1 }, ((Texture2D)fromFile.mainTexture).EncodeToPNG());
 			Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(file));
 			Assert.Equal(1, requests);
+
+			// A failed download is neither kept in a file nor in memory: the next load asks again.
+			url = "http://127.0.0.1:" + port + "/missing.png";
+			Load();
+			Load();
+			Assert.Equal(3, requests);
+			Assert.Single(Directory.GetFiles(Host.DataPath, "*.png"));
 
 			// The file is named after a hash of the url that is the same in every run.
 			File.WriteAllBytes(Path.Combine(Host.DataPath, "3343044102.png"), new byte[] { 2 });
