@@ -235,16 +235,16 @@ public class ItemShopManager : PopupManager {
 			code = "Time";
 			didUpdateAdResultForPlusTime = true;
 			lastWatchedAtForItemTime = GameUtils.Timestamp_second_Since2015();
-			// PlayerPrefs only stores floats, so the seconds value is narrowed from double on save
-			// and widened again in showPopup.
-			PlayerPrefs.SetFloat("watchedAtForItemTime", (float)lastWatchedAtForItemTime);
+			// Saved as text, as a float would round the seconds since 2015 by up to 16 s; showPopup
+			// parses it back.
+			PlayerPrefs.SetString("watchedAtForItemTime", lastWatchedAtForItemTime.ToString("R"));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.PlusTime);
 		}
 		else if (ic == 200) {
 			code = "Slow";
 			didUpdateAdResultForSlowOrbit = true;
 			lastWatchedAtForItemSlow = GameUtils.Timestamp_second_Since2015();
-			PlayerPrefs.SetFloat("watchedAtForItemSlow", (float)lastWatchedAtForItemSlow);
+			PlayerPrefs.SetString("watchedAtForItemSlow", lastWatchedAtForItemSlow.ToString("R"));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.SlowOrbit);
 		}
 		int rewardCount = (int)obj["rewardCount"];
@@ -318,8 +318,8 @@ public class ItemShopManager : PopupManager {
 		OnItemTab ();
 		// A missing key reads as 0, so on first run the cooldown is long past and the free buttons
 		// show "Free".
-		lastWatchedAtForItemSlow = PlayerPrefs.GetFloat ("watchedAtForItemSlow");
-		lastWatchedAtForItemTime = PlayerPrefs.GetFloat ("watchedAtForItemTime");
+		lastWatchedAtForItemSlow = double.Parse (PlayerPrefs.GetString ("watchedAtForItemSlow", "0"));
+		lastWatchedAtForItemTime = double.Parse (PlayerPrefs.GetString ("watchedAtForItemTime", "0"));
 		base.showPopup (_depth);
 	}
 

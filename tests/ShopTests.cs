@@ -75,7 +75,7 @@ public class ShopTests
 		using (var server = Harness.Server()) {
 			Harness.Player(server);
 			Assert.True(Harness.Lobby(), Harness.Output);
-			PlayerPrefs.SetFloat("watchedAtForItemSlow", (float)(Now() - 3500));
+			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3500).ToString("R"));
 			OpenShop();
 			Harness.Do("wait 0.1");
 			Assert.StartsWith("00:01:", Harness.Text("WatchAdForSlowOrbitLabel"));
@@ -92,7 +92,7 @@ public class ShopTests
 			Assert.False(GameObject.Find("WatchAdForPlusTime").GetComponent<UIButton>().isEnabled);
 
 			// An hour later the slow orbit button is free again; the plus time lock survives the reopen.
-			PlayerPrefs.SetFloat("watchedAtForItemSlow", (float)(Now() - 3700));
+			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3700).ToString("R"));
 			CloseShop();
 			OpenShop();
 			Harness.Do("wait 0.1");
