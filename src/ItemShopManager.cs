@@ -3,6 +3,7 @@ using UnityEngine.Advertisements;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using Kernys.Bson;
 using Soomla.Store;
 using Peldaro;
@@ -235,16 +236,16 @@ public class ItemShopManager : PopupManager {
 			code = "Time";
 			didUpdateAdResultForPlusTime = true;
 			lastWatchedAtForItemTime = GameUtils.Timestamp_second_Since2015();
-			// Saved as text, as a float would round the seconds since 2015 by up to 16 s; showPopup
-			// parses it back.
-			PlayerPrefs.SetString("watchedAtForItemTime", lastWatchedAtForItemTime.ToString("R"));
+			// Saved as text in the invariant culture, as a float would round the seconds since 2015 by
+			// up to 16 s; showPopup parses it back.
+			PlayerPrefs.SetString("watchedAtForItemTime", lastWatchedAtForItemTime.ToString("R", CultureInfo.InvariantCulture));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.PlusTime);
 		}
 		else if (ic == 200) {
 			code = "Slow";
 			didUpdateAdResultForSlowOrbit = true;
 			lastWatchedAtForItemSlow = GameUtils.Timestamp_second_Since2015();
-			PlayerPrefs.SetString("watchedAtForItemSlow", lastWatchedAtForItemSlow.ToString("R"));
+			PlayerPrefs.SetString("watchedAtForItemSlow", lastWatchedAtForItemSlow.ToString("R", CultureInfo.InvariantCulture));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.SlowOrbit);
 		}
 		int rewardCount = (int)obj["rewardCount"];
@@ -318,8 +319,8 @@ public class ItemShopManager : PopupManager {
 		OnItemTab ();
 		// A missing key reads as 0, so on first run the cooldown is long past and the free buttons
 		// show "Free".
-		lastWatchedAtForItemSlow = double.Parse (PlayerPrefs.GetString ("watchedAtForItemSlow", "0"));
-		lastWatchedAtForItemTime = double.Parse (PlayerPrefs.GetString ("watchedAtForItemTime", "0"));
+		lastWatchedAtForItemSlow = double.Parse (PlayerPrefs.GetString ("watchedAtForItemSlow", "0"), CultureInfo.InvariantCulture);
+		lastWatchedAtForItemTime = double.Parse (PlayerPrefs.GetString ("watchedAtForItemTime", "0"), CultureInfo.InvariantCulture);
 		base.showPopup (_depth);
 	}
 

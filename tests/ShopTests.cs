@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Kernys.Bson;
 using Soomla.Store;
@@ -75,7 +76,7 @@ public class ShopTests
 		using (var server = Harness.Server()) {
 			Harness.Player(server);
 			Assert.True(Harness.Lobby(), Harness.Output);
-			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3500).ToString("R"));
+			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3500).ToString("R", CultureInfo.InvariantCulture));
 			OpenShop();
 			Harness.Do("wait 0.1");
 			Assert.StartsWith("00:01:", Harness.Text("WatchAdForSlowOrbitLabel"));
@@ -92,7 +93,7 @@ public class ShopTests
 			Assert.False(GameObject.Find("WatchAdForPlusTime").GetComponent<UIButton>().isEnabled);
 
 			// An hour later the slow orbit button is free again; the plus time lock survives the reopen.
-			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3700).ToString("R"));
+			PlayerPrefs.SetString("watchedAtForItemSlow", (Now() - 3700).ToString("R", CultureInfo.InvariantCulture));
 			CloseShop();
 			OpenShop();
 			Harness.Do("wait 0.1");
