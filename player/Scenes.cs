@@ -227,7 +227,7 @@ public static class Scenes
 		var cameraGo = Obj("GameCamera", root);
 		var camera = cameraGo.AddComponent<Camera>();
 		camera.orthographicSize = 1f;
-		camera.backgroundColor = GameUtils.GetBackgourndColor(GameBackgroundType.Basic);
+		camera.backgroundColor = GameUtils.GetBackgroundColor(GameBackgroundType.Basic);
 		cameraGo.AddComponent<ChangeCameraColor>();
 		cameraGo.AddComponent<ZoomCamera>();
 

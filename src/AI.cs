@@ -192,7 +192,7 @@ public class AI : MonoBehaviour {
 		float shootingTime = _sate.GetReachOrbitTime(_sate.OrbitIndex);
 		float presentTimeInOrbit = orbit.GetRunningTime() + shootingTime;
 		
-		DestoryAllByTag("SatelliteDebug");
+		DestroyAllByTag("SatelliteDebug");
 
 		List<Vector3> targetCandidates = new List<Vector3>();
 		// timeDictionary is sorted by time
@@ -244,7 +244,7 @@ public class AI : MonoBehaviour {
 			
 			for (int i=orbitIndex+1;i<GameManager.CurrentOrbitCount;i++)
 			{
-				if (!GameManager.GetPlanetOrbit(i).AvailbableAt(entry.Key - shootingTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth))
+				if (!GameManager.GetPlanetOrbit(i).AvailableAt(entry.Key - shootingTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth))
 				{
 					hitSuccess = false;
 					break;
@@ -282,7 +282,7 @@ public class AI : MonoBehaviour {
 		return 0.0f;
 	}
 
-	void DestoryAllByTag(string tag)
+	void DestroyAllByTag(string tag)
 	{
 		GameObject[] gos = GameObject.FindGameObjectsWithTag(tag);
 		foreach (GameObject go in gos)

@@ -51,7 +51,7 @@ public class ChangeCameraColor : MonoBehaviour
 	{                     
 	    //time 
 		_changeStartedAt = Time.time;
-		_to = GameUtils.GetBackgourndColor(bgType);
+		_to = GameUtils.GetBackgroundColor(bgType);
 
 		GameManager.SetBackgroundType(bgType);
 		GameManager.UpdateOrbitColor(bgType);

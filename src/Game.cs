@@ -317,7 +317,7 @@ public class Game : Peldaro.MonoBehaviour
     /// current orbit running time. A backlog of events therefore drains one per frame, in time
     /// order.
     /// </summary>
-    void HandleOribtBaseDelayedMessages()
+    void HandleOrbitBaseDelayedMessages()
     {
         if (_orbitBaseDelayedMessageDic.Count <= 0) {
             return;
@@ -378,7 +378,7 @@ public class Game : Peldaro.MonoBehaviour
 		var state = PeldaroNetwork.peldaroPeer.State;
 		switch (state) {
         case Peldaro.PeerState.StartedGame:
-            HandleOribtBaseDelayedMessages();
+            HandleOrbitBaseDelayedMessages();
             HandleTimeBaseDelayedMessages();
             break;
         default:
@@ -1464,7 +1464,7 @@ public class Game : Peldaro.MonoBehaviour
             );
         }
         // Destroyed objects are reported once per turn, then cleared so they are not sent again.
-        GameManager.ClearDestoriedObjtects();
+        GameManager.ClearDestroyedObjects();
 
         GameManager.MyTurnForColor = false;
         GameManager.UpdateOrbitColor(GameManager.GetBackgroundType());
@@ -1509,14 +1509,14 @@ public class Game : Peldaro.MonoBehaviour
     void ProcessOppResult(bool success, int newOrbitIndex, int newSateIndex, bool delayed, Vector3 arrivedPosition, GameDistanceParticleType type, BSONArray additionalSates, BSONObject gameOverInfo)
     {
         bool endGame = false;
-        GameObject oppShootSatelellte = GameManager.GetFirstOppSateOnSlot();
-        var oppShootSateScript = oppShootSatelellte.GetComponent<Satellite>();
+        GameObject oppShootSatellite = GameManager.GetFirstOppSateOnSlot();
+        var oppShootSateScript = oppShootSatellite.GetComponent<Satellite>();
         var resultOrbitIndex = oppShootSateScript.OrbitIndex;
         var resultSateIndex = oppShootSateScript.SateIndex;
 
         // play opp's turn syncronousily. 
         if (delayed) {
-            oppShootSatelellte.transform.localPosition = arrivedPosition;
+            oppShootSatellite.transform.localPosition = arrivedPosition;
             oppShootSateScript.OnOrbit(false);
         }
 
@@ -1532,7 +1532,7 @@ public class Game : Peldaro.MonoBehaviour
             if (!DecreaseOppHeart()) {
                 endGame = true;
             }
-            DestroySate(oppShootSatelellte, false);
+            DestroySate(oppShootSatellite, false);
         }
 
         // Against the bot this client reports the game over. In PvP it uses the server's game-over
@@ -1582,7 +1582,7 @@ public class Game : Peldaro.MonoBehaviour
                 destroyedObjects : GameManager.GetDestroyedObjects(),
                 additionalSates: additionalSates,
                 gameOverType : endGame ? GameOverType.Failure : (GameOverType)(-1));
-            GameManager.ClearDestoriedObjtects();
+            GameManager.ClearDestroyedObjects();
         }
     }
 
@@ -1812,7 +1812,7 @@ public class Game : Peldaro.MonoBehaviour
         }
     }
 
-    void ProcessMakeObstracles(int playerId, int orbitIndex, BSONArray obstacles)
+    void ProcessMakeObstacles(int playerId, int orbitIndex, BSONArray obstacles)
     {
         Debug.Log("ProcessMakeObstacles:" + obstacles.Count);
         for (int i=0;i<obstacles.Count;i++) {
@@ -1911,7 +1911,7 @@ public class Game : Peldaro.MonoBehaviour
                 break;
         case GameItemTypes.MakeObstacles:
             NGUITools.PlaySound(ItemBlockSound);
-            ProcessMakeObstracles(itemInfo.PlayerId, itemInfo.OrbitIndex, itemInfo.Obstacles);
+            ProcessMakeObstacles(itemInfo.PlayerId, itemInfo.OrbitIndex, itemInfo.Obstacles);
             break;
         default:
             break;
@@ -2173,7 +2173,7 @@ public class Game : Peldaro.MonoBehaviour
         }
     }
 
-    public bool IsItemPlusTImeUsable()
+    public bool IsItemPlusTimeUsable()
     {
         return !_itemPlusTimeUsedInThisTurn && _itemPlusTimeCount > 0;
     }
@@ -2193,7 +2193,7 @@ public class Game : Peldaro.MonoBehaviour
         if (_showingGiveUpButton) {
             CloseGiveUpButton();
         }
-        if (IsItemPlusTImeUsable()) {
+        if (IsItemPlusTimeUsable()) {
             Debug.Log("OnclickItemPlusTime");
             _itemPlusTimeUsedInThisTurn = true;
             UpdateItemButtons();

@@ -1051,7 +1051,7 @@ public static class GameManager
 		return result;
 	}
 	
-	public static void ClearDestoriedObjtects()
+	public static void ClearDestroyedObjects()
 	{
 		_destroyedObjects.Clear();
 	}

@@ -698,7 +698,7 @@ public class GameUtils {
 		}
 	}
 
-	public static Color GetBackgourndColor(GameBackgroundType type)
+	public static Color GetBackgroundColor(GameBackgroundType type)
 	{
 		switch (type) {
 		case GameBackgroundType.UseMyItem:

@@ -145,7 +145,7 @@ public class Login : Peldaro.MonoBehaviour
     {
         Debug.Log("required :"+required+", current: "+current);
         var requiredList = required.Split('.');
-        var currntList = current.Split('.');
+        var currentList = current.Split('.');
 
         for(int i=0; i < 3; i++)
         {
@@ -162,9 +162,9 @@ public class Login : Peldaro.MonoBehaviour
                 szRequired = 0;
             }
 
-            if (i < currntList.Length)
+            if (i < currentList.Length)
             {
-                if (!int.TryParse(currntList[i], out szCurrent))
+                if (!int.TryParse(currentList[i], out szCurrent))
                 {
                     szCurrent = 0;
                 }

@@ -721,7 +721,7 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 	/// <param name="time">런타임</param>
 	/// <param name="south">남쪽 여부</param>
 	/// <returns>튜플</returns>
-	public bool AvailbableAt(float time, bool south)
+	public bool AvailableAt(float time, bool south)
 	{
 		Vector3 pos = GetPositionAt(time, south);
 		// Minimum separation as an angle: 80 units of arc on this radius. Example: radius 200

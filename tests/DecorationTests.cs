@@ -57,7 +57,7 @@ public class DecorationTests
 			Harness.Do("wait 0.1");
 			Assert.Equal(0.8f, camera.orthographicSize);
 			var basic = camera.backgroundColor;
-			var purple = GameUtils.GetBackgourndColor(GameBackgroundType.UseMyItem);
+			var purple = GameUtils.GetBackgroundColor(GameBackgroundType.UseMyItem);
 			camera.GetComponent<ChangeCameraColor>().ChangeColor(GameBackgroundType.UseMyItem);
 			Harness.Do("wait 0.5");
 			Assert.InRange(camera.backgroundColor.b, basic.b + 0.05f, purple.b - 0.05f);

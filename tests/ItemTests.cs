@@ -122,7 +122,7 @@ public class ItemTests
 				}
 				Harness.Do("wait 1.2");
 				Assert.Null(GameObject.Find(item.name));
-				Assert.Equal(GameUtils.GetBackgourndColor(attack ? GameBackgroundType.UseAttackItem : GameBackgroundType.Basic), camera.backgroundColor);
+				Assert.Equal(GameUtils.GetBackgroundColor(attack ? GameBackgroundType.UseAttackItem : GameBackgroundType.Basic), camera.backgroundColor);
 				if (type == PlusHeart) Assert.Equal(Harness.Text("MyShootCountLabel") == shots ? 4 : 5, GameManager.MyHeartCount);
 				if (type == EraseBalls) Assert.Equal(Math.Max(0, onOrbit.Count - 4), onOrbit.Count(n => GameObject.Find(n) != null));
 				if (type == SpeedUpOrbits) Assert.Equal(2.0, Multiplier());
