@@ -189,8 +189,8 @@ public class AI : MonoBehaviour {
 		List<Vector3> candidates  = orbit.GetSortedAvailableCenterPositions(10);
 		List<Vector3> itemPositions = orbit.GetItemPositions();
 		
-		float shootingTime = _sate.GetReachOrbitTime(_sate.OrbitIndex);
-		float presentTimeInOrbit = orbit.GetRunningTime() + shootingTime;
+		float reachTime = _sate.GetReachOrbitTime(_sate.OrbitIndex);
+		float presentTimeInOrbit = orbit.GetRunningTime() + reachTime;
 		
 		DestroyAllByTag("SatelliteDebug");
 
@@ -231,10 +231,10 @@ public class AI : MonoBehaviour {
 			}
 		}
 		
-		return CheckExternalOrbits(timeDictionary, orbitIndex, shootingTime);
+		return CheckExternalOrbits(timeDictionary, orbitIndex, reachTime);
 	}
 
-	float CheckExternalOrbits(SortedDictionary<float, Vector3> timeDictionary, int orbitIndex, float shootingTime)
+	float CheckExternalOrbits(SortedDictionary<float, Vector3> timeDictionary, int orbitIndex, float reachTime)
 	{
 		// Earliest time first. Each outer orbit is checked when the satellite crosses it: the slot
 		// time minus the own-orbit reach plus that orbit's reach.
@@ -244,7 +244,7 @@ public class AI : MonoBehaviour {
 			
 			for (int i=orbitIndex+1;i<GameManager.CurrentOrbitCount;i++)
 			{
-				if (!GameManager.GetPlanetOrbit(i).AvailableAt(entry.Key - shootingTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth))
+				if (!GameManager.GetPlanetOrbit(i).AvailableAt(entry.Key - reachTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth))
 				{
 					hitSuccess = false;
 					break;
@@ -264,7 +264,7 @@ public class AI : MonoBehaviour {
 	
 					for (int i=orbitIndex+1;i<GameManager.CurrentOrbitCount;i++)
 					{
-						Vector3 pd = GameManager.GetPlanetOrbit(i).GetPositionAt(entry.Key - shootingTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth);
+						Vector3 pd = GameManager.GetPlanetOrbit(i).GetPositionAt(entry.Key - reachTime + _sate.GetReachOrbitTime(i), GameManager.OppPositionSouth);
 						
 						GameObject pdg = (GameObject)Instantiate(SatelliteGuide);
 						pdg.transform.parent = GameManager.GetOrbitGo(i).transform;

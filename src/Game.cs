@@ -65,7 +65,7 @@ public class Game : Peldaro.MonoBehaviour
     private GameObject _gameUIPanelGo;
     private GameObject _gamePanelGo;
     private GameObject _gameCameraGo;
-    private GameObject _myProfileGo2;
+    private GameObject _myProfileGo;
     private GameObject _myProfileAlphaGo;
     private GameObject _oppProfileAlphaGo;
     private GameObject _itemPlusTimeGo;
@@ -174,7 +174,7 @@ public class Game : Peldaro.MonoBehaviour
         _gameCameraColorChanger = _gameCameraGo.GetComponent<ChangeCameraColor>();
         _gameCameraZoomer = _gameCameraGo.GetComponent<ZoomCamera>();
 
-        _myProfileGo2 = GameObject.Find("MyProfile");
+        _myProfileGo = GameObject.Find("MyProfile");
         _myProfileAlphaGo = GameObject.Find("MyProfileAlpha");
         _oppProfileAlphaGo = GameObject.Find("OppProfileAlpha");
         _myShootCountLabel = GameObject.Find("MyShootCountLabel").GetComponent<UILabel>();
@@ -807,7 +807,7 @@ public class Game : Peldaro.MonoBehaviour
         PeldaroTweenManager.tweenPanelAlpha(_topMenuPanelGo, 0.2f, 1, null);
         PeldaroTweenManager.tweenPanelAlpha(_gamePanelGo, 0.2f, 0, null);
         PeldaroTweenManager.tweenPanelAlpha(_gameUIPanelGo, 0.2f, 0, null);
-        var myProfileGoPos = _myProfileGo2.transform.localPosition;
+        var myProfileGoPos = _myProfileGo.transform.localPosition;
         var giveUpGoPos = _giveUpButtonGo.transform.localPosition;
         // The give-up button rests 234 units left of the profile, which hides it until
         // OnClickGiveUpButton slides it in.
@@ -920,12 +920,12 @@ public class Game : Peldaro.MonoBehaviour
         var z = (double)obj["z"];
         var point = new Vector3((float)x,(float)y,(float)z);
 
-        var itemIndex2 = GameUtils.GetItemPrefabIndex(type);
-        if (itemIndex2 < 0) {
+        var prefabIndex = GameUtils.GetItemPrefabIndex(type);
+        if (prefabIndex < 0) {
             Debug.LogWarning("Unsupported item, type = " + type);
         }
 
-        var itemGo = (GameObject)Instantiate(Items[itemIndex2]);
+        var itemGo = (GameObject)Instantiate(Items[prefabIndex]);
         itemGo.transform.parent = GameObject.Find("Center" + orbitIndex).transform;
         itemGo.transform.localScale = Vector3.one;
         itemGo.transform.localPosition = point;
@@ -962,10 +962,10 @@ public class Game : Peldaro.MonoBehaviour
         InitOppHeart(_initHeartCount);
 
         // Owned items brought into a match are capped at 2 of each type.
-        var maxHeart = 2;
-        _itemSlowOrbitCount = PeldaroNetwork.ItemSlowOrbitCount > maxHeart ? maxHeart : PeldaroNetwork.ItemSlowOrbitCount;
-        _itemUnbeatableBallCount = PeldaroNetwork.ItemInvincibleCount > maxHeart ? maxHeart : PeldaroNetwork.ItemInvincibleCount;
-        _itemPlusTimeCount = PeldaroNetwork.ItemPlusTimeCount > maxHeart ? maxHeart : PeldaroNetwork.ItemPlusTimeCount;
+        var maxItemCount = 2;
+        _itemSlowOrbitCount = PeldaroNetwork.ItemSlowOrbitCount > maxItemCount ? maxItemCount : PeldaroNetwork.ItemSlowOrbitCount;
+        _itemUnbeatableBallCount = PeldaroNetwork.ItemInvincibleCount > maxItemCount ? maxItemCount : PeldaroNetwork.ItemInvincibleCount;
+        _itemPlusTimeCount = PeldaroNetwork.ItemPlusTimeCount > maxItemCount ? maxItemCount : PeldaroNetwork.ItemPlusTimeCount;
 
         _thisTurnGetOrbitItemInfo = null;
         _lastTurnOrbitItemInfo = null;
@@ -1367,9 +1367,9 @@ public class Game : Peldaro.MonoBehaviour
         DestroyAllByTag("Halo");
         var getCoin = CalcCoin(type);
         var oppOrbitIndex = GameManager.GetNextOppOrbitIndex(0);
-        var sateInfo = GameManager.GetFirstMySateOnSlot().GetComponent<Satellite>();
-        var resultOrbitIndex = sateInfo.OrbitIndex;
-        var resultSateIndex = sateInfo.SateIndex;
+        var sate = GameManager.GetFirstMySateOnSlot().GetComponent<Satellite>();
+        var resultOrbitIndex = sate.OrbitIndex;
+        var resultSateIndex = sate.SateIndex;
         var additionalSates = GameManager.ReserveAvailableAdditionalSatePoints(oppOrbitIndex);
 
         //for showing item processResults, myTurn true
@@ -1951,21 +1951,21 @@ public class Game : Peldaro.MonoBehaviour
     {
         var type = (GameItemTypes)(int)obj["itemType"];
         var playerId = (int)obj["playerId"];
-        bool items = false;
+        bool applied = false;
         switch (type) {
         case GameItemTypes.PlusTime:
-            items = ProcessPlusTime(playerId);
+            applied = ProcessPlusTime(playerId);
             break;
         case GameItemTypes.SlowOrbit:
-            items = ProcessSlowOrbit(playerId);
+            applied = ProcessSlowOrbit(playerId);
             break;
         case GameItemTypes.UnbeatableBall:
-            items = ProcessUnbeatableBall(playerId);
+            applied = ProcessUnbeatableBall(playerId);
             break;
         default:
             break;
         }
-        if (items) {
+        if (applied) {
             _lastTurnPurchaseItemInfos.Add(new ItemInfo(-1, -1, type, -1));
             _gameCameraColorChanger.ChangeColor(GameBackgroundType.UseMyItem);
             _gameCounter.ApplyEffect(GameCountDownType.Normal, GameUtils.GetItemString(type));
@@ -2011,13 +2011,13 @@ public class Game : Peldaro.MonoBehaviour
     {
         for (var i=0;i<destroyedObjects.Count;i++) {
             var destroyedObj = (BSONObject)destroyedObjects[i];
-            var obj = GameObject.Find((string)destroyedObj["objectName"]);
-            if (obj != null) {
+            var go = GameObject.Find((string)destroyedObj["objectName"]);
+            if (go != null) {
                 var destroyedTime = (float)(double)destroyedObj["destroyedTime"];
                 if (GameManager.GetOrbitRunningTime() > destroyedTime) {
                     var diff = GameManager.GetOrbitRunningTime() - destroyedTime;
                     Debug.LogError("Unexpected | Orbits syncronized but orbit's running time is not properly. diff:" + diff);
-                    HandleDelObject(obj);
+                    HandleDelObject(go);
                 } else {
                     destroyedObj["cmd"] = "DELOBJ";
                     InsertOrbitBaseMessageDic(destroyedTime, destroyedObj);
@@ -2121,7 +2121,7 @@ public class Game : Peldaro.MonoBehaviour
             popupManager.showTwoButtonPopup("Do you really want to give up?", "Give Up", "Cancel", new EventDelegate(GiveUp), new EventDelegate(CloseGiveUpButton));
         } else {
             _showingGiveUpButton = true;
-            var myProfileGoPos = _myProfileGo2.transform.localPosition;
+            var myProfileGoPos = _myProfileGo.transform.localPosition;
             var giveUpGoPos = _giveUpButtonGo.transform.localPosition;
             PeldaroTweenManager.tweenPosition(_giveUpButtonGo, 0.4f, UITweener.Method.EaseInOut, new Vector3(myProfileGoPos.x, giveUpGoPos.y, 0), null);
         }
@@ -2133,7 +2133,7 @@ public class Game : Peldaro.MonoBehaviour
 
         _showingGiveUpButton = false;
         var giveUpGoPos = _giveUpButtonGo.transform.localPosition; 
-        var myProfileGoPos = _myProfileGo2.transform.localPosition;
+        var myProfileGoPos = _myProfileGo.transform.localPosition;
         PeldaroTweenManager.tweenPosition(_giveUpButtonGo, 0.4f, UITweener.Method.EaseInOut, new Vector3(myProfileGoPos.x - 234, giveUpGoPos.y, 0), null);
     }
 

@@ -136,9 +136,9 @@ public static class GameManager
 	public static BSONArray GetMySateInfoOnSlot()
 	{
 		BSONArray result = new BSONArray();
-		foreach(GameObject sateGos in _mySlotSateGos)
+		foreach(GameObject sateGo in _mySlotSateGos)
 		{
-			Satellite sate = sateGos.GetComponent<Satellite>();
+			Satellite sate = sateGo.GetComponent<Satellite>();
 			result.Add(sate.ToMap());
 		}
 		return result;
@@ -183,8 +183,8 @@ public static class GameManager
 	/// </summary>
 	private static bool ShowableSateOnSlot(int baseOrbitIndex, int slotIndex)
 	{
-		float distance = GetOrbitInfo(baseOrbitIndex).radius;
-		if (distance > 400f)
+		float radius = GetOrbitInfo(baseOrbitIndex).radius;
+		if (radius > 400f)
 		{
 			return (slotIndex == 0);
 		}
@@ -211,9 +211,9 @@ public static class GameManager
 		}
 		Vector3 slotPosition = GetMySateSlotPosition(baseOrbitIndex, _mySlotSateGos.Count);
 		
-		UISprite usSprite = sateGo.GetComponent<UISprite>();
+		UISprite sateSprite = sateGo.GetComponent<UISprite>();
 		OrbitInfo oi = GetOrbitInfo(orbitIndex);
-		usSprite.color = GameUtils.GetSateColor(true, oi.radius);
+		sateSprite.color = GameUtils.GetSateColor(true, oi.radius);
 		
 		Satellite sate = sateGo.GetComponent<Satellite>();
 		sate.OrbitIndex = orbitIndex;
@@ -252,9 +252,9 @@ public static class GameManager
 		}
 		Vector3 slotPosition = GetOppSateSlotPosition(baseOrbitIndex, _oppSlotSateGos.Count);
 		
-		UISprite usSprite = sateGo.GetComponent<UISprite>();
+		UISprite sateSprite = sateGo.GetComponent<UISprite>();
 		OrbitInfo oi = GetOrbitInfo(orbitIndex);
-		usSprite.color = GameUtils.GetSateColor(false, oi.radius);
+		sateSprite.color = GameUtils.GetSateColor(false, oi.radius);
 		
 		Satellite sate = sateGo.GetComponent<Satellite>();
 		sate.OrbitIndex = orbitIndex;
@@ -934,14 +934,14 @@ public static class GameManager
 			    {
 			        // Neutral ids come from their own counter and carry no player offset.
 			        int sateIndex = GameManager.GetNeutralSateId();
-				    BSONObject oi = new BSONObject();
+				    BSONObject sateInfo = new BSONObject();
 				    Vector3 point = points[i];
-				    oi["p.x"] = point.x;
-				    oi["p.y"] = point.y;
-				    oi["p.z"] = point.z;
-				    oi["orbitIndex"] = orbitIndex;
-				    oi["sateIndex"] = sateIndex;
-				    result.Add(oi);
+				    sateInfo["p.x"] = point.x;
+				    sateInfo["p.y"] = point.y;
+				    sateInfo["p.z"] = point.z;
+				    sateInfo["orbitIndex"] = orbitIndex;
+				    sateInfo["sateIndex"] = sateIndex;
+				    result.Add(sateInfo);
 			    }
 			    return result;
 				

@@ -387,11 +387,11 @@ public class GameUtils {
 
 		List<Vector3> allPositions = new List<Vector3> ();
 
-		int sum = 0;
+		int reservedCount = 0;
 		while (allPositions.Count < count) {
 			var centerPositions = GameUtils.GetAvailableCenterPositions (orbit, radius);
 			foreach (var pos in centerPositions) {
-				InsertToObjects (orbit, pos, "reserved" + (sum++));
+				InsertToObjects (orbit, pos, "reserved" + (reservedCount++));
 
 				allPositions.Add (pos);
 			}
@@ -418,8 +418,8 @@ public class GameUtils {
 
 		allPositions.Clear ();
 
-		var orbitCount = Mathf.Min (distanceList.Count, count);
-		for (int i = 0; i < orbitCount; i++)
+		var resultCount = Mathf.Min (distanceList.Count, count);
+		for (int i = 0; i < resultCount; i++)
 		{
 			allPositions.Add (distanceList [i].Key);
 		}

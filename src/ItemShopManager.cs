@@ -82,69 +82,69 @@ public class ItemShopManager : PopupManager {
 
 		List<object> dataList = new List<object> ();
 
-		List<Dictionary<string, string>> testItems = new List<Dictionary<string, string>>();
+		List<Dictionary<string, string>> shopItems = new List<Dictionary<string, string>>();
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "invincible_marble_5"},
 			{"displayName", "Invincible x 10"},
 			{"spriteName", "ic_shop_invincible"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "plus_time_10"},
 			{"displayName", "Time x 20"},
 			{"spriteName", "ic_shop_time"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "slow_orbit_10"},
 			{"displayName", "Slow x 20"},
 			{"spriteName", "ic_shop_slow"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "invincible_marble_20"},
 			{"displayName", "Invincible x 40"},
 			{"spriteName", "ic_shop_invincible"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "plus_time_10_40"},
 			{"displayName", "Time x 80"},
 			{"spriteName", "ic_shop_time"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "slow_orbit_40"},
 			{"displayName", "Slow x 80"},
 			{"spriteName", "ic_shop_slow"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "invincible_marble_50"},
 			{"displayName", "Invincible x 100"},
 			{"spriteName", "ic_shop_invincible"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "slow_orbit_100_"},
 			{"displayName", "Slow x 200"},
 			{"spriteName", "ic_shop_slow"}
 		});
 
-		testItems.Add(new Dictionary<string, string>() {
+		shopItems.Add(new Dictionary<string, string>() {
 			{"productId", "plus_time_10_100"},
 			{"displayName", "Time x 200"},
 			{"spriteName", "ic_shop_time"}
 		});
 
 		
-		// Only products that the store has reported are listed, in the order of testItems. A
+		// Only products that the store has reported are listed, in the order of shopItems. A
 		// productId with no matching market item is silently left out. Break stops at the first
 		// match, so duplicate market entries do not add rows twice.
-		for(int i = 0; i < testItems.Count; i++) {
+		for(int i = 0; i < shopItems.Count; i++) {
 			for(int j = 0; j < PeldaroStoreManager.marketItems.Count; j++) {
-				Dictionary<string, string> parentItem = testItems[i];
+				Dictionary<string, string> parentItem = shopItems[i];
 				if(parentItem["productId"].Equals(PeldaroStoreManager.marketItems[j].ProductId)) {
 					dataList.Add(
 						new ListItemData(
@@ -187,18 +187,18 @@ public class ItemShopManager : PopupManager {
 		itemTabLabel.fontSize = 54;
 	}
 
-	public void OnWatchAdBtn (GameObject obj) {
+	public void OnWatchAdBtn (GameObject button) {
 		if(Advertisement.isReady("rewardedVideoZone")) {
 			Advertisement.Show("rewardedVideoZone", new ShowOptions {
 				pause = true,
-				resultCallback = (result1) => {
+				resultCallback = (result) => {
 					// The reward type is chosen by the clicked button's GameObject name. If the
 					// object is renamed, the ad plays but nothing is requested.
-					if(obj.name.Equals("WatchAdForSlowOrbit")) {
-						OnUnityAdAdFinished(result1, code: GameItemCode.SlowOrbit);
+					if(button.name.Equals("WatchAdForSlowOrbit")) {
+						OnUnityAdAdFinished(result, code: GameItemCode.SlowOrbit);
 					}
-					else if(obj.name.Equals("WatchAdForPlusTime")) {
-						OnUnityAdAdFinished(result1, code: GameItemCode.PlusTime);
+					else if(button.name.Equals("WatchAdForPlusTime")) {
+						OnUnityAdAdFinished(result, code: GameItemCode.PlusTime);
 					}
 				}
 			});
@@ -332,8 +332,8 @@ public class ItemShopManager : PopupManager {
 		if(Advertisement.isReady("rewardedVideoZone")) {
 			Advertisement.Show("rewardedVideoZone", new ShowOptions {
 				pause = true,
-				resultCallback = (result1) => {
-					OnUnityAdFinished(result: result1);
+				resultCallback = (result) => {
+					OnUnityAdFinished(result: result);
 				}
 			});
 
@@ -355,13 +355,13 @@ public class ItemShopManager : PopupManager {
 		Debug.Log ("ItemShopManager.Start");
 	}
 
-	float _deltaTime = 0.0f;
+	float _highlightElapsed = 0.0f;
 	int _headerHighlightIndex = 0;
 	void Update () {
-		_deltaTime += Time.deltaTime;
+		_highlightElapsed += Time.deltaTime;
 		// Cycles the header highlight through items 0, 1, 2 every 5 seconds.
-		if (_deltaTime > 5f) {
-			_deltaTime = 0f;
+		if (_highlightElapsed > 5f) {
+			_highlightElapsed = 0f;
 			_headerHighlightIndex++;
 			if (_headerHighlightIndex > 2) {
 				_headerHighlightIndex = 0;

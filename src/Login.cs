@@ -149,36 +149,36 @@ public class Login : Peldaro.MonoBehaviour
 
         for(int i=0; i < 3; i++)
         {
-            int szRequired, szCurrent;
+            int requiredPart, currentPart;
             if(i < requiredList.Length)
             {
-                if(!int.TryParse(requiredList[i], out szRequired))
+                if(!int.TryParse(requiredList[i], out requiredPart))
                 {
-                    szRequired = 0;
+                    requiredPart = 0;
                 }
             }
             else
             {
-                szRequired = 0;
+                requiredPart = 0;
             }
 
             if (i < currentList.Length)
             {
-                if (!int.TryParse(currentList[i], out szCurrent))
+                if (!int.TryParse(currentList[i], out currentPart))
                 {
-                    szCurrent = 0;
+                    currentPart = 0;
                 }
             }
             else
             {
-                szCurrent = 0;
+                currentPart = 0;
             }
 
-            if (szRequired > szCurrent)
+            if (requiredPart > currentPart)
             {
                 return false;
             }
-            else if (szRequired < szCurrent)
+            else if (requiredPart < currentPart)
             {
                 return true;
             }

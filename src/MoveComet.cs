@@ -28,11 +28,11 @@ public class MoveComet : MonoBehaviour
         float distanceCovered = (Time.time - moveStartedAt) * Speed;
         // Fraction of the path done: a 600-unit path at 200 units per second is done after 3
         // seconds.
-        float distancePer = distanceCovered/moveLength;
+        float progress = distanceCovered/moveLength;
 
-	    transform.localPosition = Vector3.Lerp(startPos, endPos, distancePer);
+	    transform.localPosition = Vector3.Lerp(startPos, endPos, progress);
 
-        if(distancePer >= 1f)
+        if(progress >= 1f)
         {
             Init();
         }

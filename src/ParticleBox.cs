@@ -33,17 +33,17 @@ public class ParticleBox : MonoBehaviour
         {
             var index = Random.Range(0, Particles.Length);
             // Each prefab must carry ParticleInfo; it tells which particle type to generate.
-            var particle = Particles[index].GetComponent<ParticleInfo>();
-            var _ins = (GameObject)Instantiate(Particles[index]);
+            var particleInfo = Particles[index].GetComponent<ParticleInfo>();
+            var instance = (GameObject)Instantiate(Particles[index]);
 
             //Callback
             var cb = new EventDelegate(this, "CallbackDestroy");
             // The spawned instance is passed to the callback so the finished particle destroys
             // itself.
-            cb.parameters[0].value = _ins;
+            cb.parameters[0].value = instance;
 
 
-            GameUtils.GenParticle(particle.ParticleType, _thisTransform, _ins, _rect, cb );
+            GameUtils.GenParticle(particleInfo.ParticleType, _thisTransform, instance, _rect, cb );
 
             _particleAt = Time.time;
         }

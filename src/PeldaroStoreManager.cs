@@ -41,11 +41,11 @@ public static class PeldaroStoreManager {
 	}
 
 	public static void OnSoomlaMarketPurchaseCancel(PurchasableVirtualItem pvi) {
-		GameObject popups = GameObject.Find("ItemShopPopup");
-		if (popups != null) {
-			ItemShopManager _itemShop = (ItemShopManager)popups.GetComponent("ItemShopManager");
-			if (_itemShop != null) {
-				_itemShop.OnSoomlaCanceledPurchase();
+		GameObject itemShopPopup = GameObject.Find("ItemShopPopup");
+		if (itemShopPopup != null) {
+			ItemShopManager itemShop = (ItemShopManager)itemShopPopup.GetComponent("ItemShopManager");
+			if (itemShop != null) {
+				itemShop.OnSoomlaCanceledPurchase();
 			}
 		}
 	}
@@ -61,11 +61,11 @@ public static class PeldaroStoreManager {
 		
 		PeldaroNetwork.BuyItem (productId, extra["purchaseToken"], extra["orderId"]);
 		
-		GameObject popups = GameObject.Find("ItemShopPopup");
-		if (popups != null) {
-			ItemShopManager _itemShop = (ItemShopManager)popups.GetComponent("ItemShopManager");
-			if (_itemShop != null) {
-				_itemShop.OnSoomlaPurchaseSuccess();
+		GameObject itemShopPopup = GameObject.Find("ItemShopPopup");
+		if (itemShopPopup != null) {
+			ItemShopManager itemShop = (ItemShopManager)itemShopPopup.GetComponent("ItemShopManager");
+			if (itemShop != null) {
+				itemShop.OnSoomlaPurchaseSuccess();
 			}
 		}
 	}

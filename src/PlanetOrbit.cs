@@ -129,12 +129,12 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 				var distCovered = (Time.time - _syncStartedAt) * _syncSpeed; // 이동한 거리
 				// Fraction of the rotation done. The rotation still differs from _to here, so
 				// _syncAngle is not 0; the NaN check below stays as a guard.
-				var currentAngle = distCovered / _syncAngle; // 얼마만큼 진행했는지 비율 계산
-				var newQ = Quaternion.Lerp (_from, _to, currentAngle);
+				var progress = distCovered / _syncAngle; // 얼마만큼 진행했는지 비율 계산
+				var newQ = Quaternion.Lerp (_from, _to, progress);
 				if(!GameUtils.IsNaN(newQ))
 					_thisTransform.localRotation = newQ;
 
-				if (currentAngle >= 1.0f) {
+				if (progress >= 1.0f) {
 					DoneSync ();
 				}
 			}

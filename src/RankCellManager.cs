@@ -12,12 +12,12 @@ public class RankCellManager : MonoBehaviour
 	/// Needs child objects with these exact names, otherwise FindChild returns null and the next
 	/// call throws. The picture loads asynchronously on this object's coroutine.
 	/// </summary>
-	public void setRankCell(int num, string profileImageURL, string name, int score)
+	public void setRankCell(int rank, string profileImageURL, string name, int score)
 	{
 		UILabel rankLabel = gameObject.transform.FindChild ("Rank_RankNumLabel").GetComponent<UILabel> ();
 		UILabel nameLabel = gameObject.transform.FindChild ("Rank_Name").GetComponent<UILabel> ();
 		UILabel scoreLabel = gameObject.transform.FindChild ("Rank_Score").GetComponent<UILabel> ();
-		rankLabel.text = num.ToString ();
+		rankLabel.text = rank.ToString ();
 		nameLabel.text = name;
 		scoreLabel.text = score.ToString ();
 

@@ -80,12 +80,12 @@ public class Satellite : Peldaro.MonoBehaviour
 			// Progress is distance travelled over total length, e.g. 0.5 s at speed 2000 over 2000
 			// units gives 0.5.
 			float movement = (Time.time - _shootStartedAt) * (Speed*_speedMultiplier);
-			float newTargetTime = movement / _shootLength;
+			float progress = movement / _shootLength;
 
-			_thisTransform.localPosition = Vector3.Lerp(From, To, newTargetTime);
+			_thisTransform.localPosition = Vector3.Lerp(From, To, progress);
 
 			// Arriving snaps the ball to the target and attaches it to the orbit.
-			if (newTargetTime >= 1f) {
+			if (progress >= 1f) {
 				_thisTransform.localPosition = To;
 				From = To;
 				_shooting = false;

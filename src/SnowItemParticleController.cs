@@ -4,7 +4,7 @@ public class SnowItemParticleController : MonoBehaviour
 {
 	public ParticleSystem[] particleSystems;
 
-	private int i;
+	private int frame;
 	private bool isOn;
 	/// <summary>
 	/// Needs at least three particle systems. It restarts the 100-frame effect and clears leftover
@@ -13,7 +13,7 @@ public class SnowItemParticleController : MonoBehaviour
 	public void showAnimation()
 	{
 		gameObject.SetActive(true);
-		i = 0;
+		frame = 0;
 		isOn = true;
 		particleSystems[0].Clear();
 		particleSystems[1].Clear();
@@ -26,34 +26,33 @@ public class SnowItemParticleController : MonoBehaviour
 	void Update () 
 	{
 		if (isOn == true) {
-			i++;
-			if (i > 100) {
+			frame++;
+			if (frame > 100) {
 				gameObject.SetActive(false);
 				isOn = false;
 			}
 			else
 			{
-				// num rises from 1 to 50 by frame 50, then falls, reaching 0 at frame 100. At
+				// intensity rises from 1 to 50 by frame 50, then falls, reaching 0 at frame 100. At
 				// frame 75 it is 25.
-				int j = i;
-				int num = 0;
-				if(j > 50)
-					num = 100 - i;
+				int intensity = 0;
+				if(frame > 50)
+					intensity = 100 - frame;
 				else
-					num = (i % 100);
+					intensity = (frame % 100);
 
 
-				// Particle cap runs 0 to 25, half of num.
-				particleSystems[0].maxParticles = num / 2;
-				particleSystems[1].maxParticles = num / 2;
-				particleSystems[2].maxParticles = num / 2;
+				// Particle cap runs 0 to 25, half of intensity.
+				particleSystems[0].maxParticles = intensity / 2;
+				particleSystems[1].maxParticles = intensity / 2;
+				particleSystems[2].maxParticles = intensity / 2;
 
-				// Alpha peaks at 1.0 when num reaches 50. The RGB values are far above 1, which
+				// Alpha peaks at 1.0 when intensity reaches 50. The RGB values are far above 1, which
 				// Color clamps when rendering.
-				float ff = (float)num / 50.0f;
-				particleSystems[0].startColor = new Color(255, 255, 255, ff);
-				particleSystems[1].startColor = new Color(255, 255, 255, ff);
-				particleSystems[2].startColor = new Color(255, 255, 255, ff);
+				float alpha = intensity / 50.0f;
+				particleSystems[0].startColor = new Color(255, 255, 255, alpha);
+				particleSystems[1].startColor = new Color(255, 255, 255, alpha);
+				particleSystems[2].startColor = new Color(255, 255, 255, alpha);
 			}
 		}
 	}

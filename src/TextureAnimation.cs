@@ -7,7 +7,7 @@ public class TextureAnimation : MonoBehaviour {
     float waitTime;
 
     float frameSec = 0.03f;
-    float nextFrameTime;
+    float frameElapsed;
 	// Use this for initialization
 	void Start () {
 
@@ -20,9 +20,9 @@ public class TextureAnimation : MonoBehaviour {
         {
             // One frame every frameSec (0.03s) gives roughly 33 frames per second, so frames 0 to
             // 100 last about 3.3 seconds.
-            if (nextFrameTime > frameSec)
+            if (frameElapsed > frameSec)
             {
-                nextFrameTime = 0;
+                frameElapsed = 0;
                 string path;
                 // Frame numbers are zero-padded to three digits, e.g. 7 becomes motion_lobby_007
                 // and 42 becomes motion_lobby_042.
@@ -43,7 +43,7 @@ public class TextureAnimation : MonoBehaviour {
             }
             else
             {
-                nextFrameTime = nextFrameTime + Time.deltaTime;
+                frameElapsed = frameElapsed + Time.deltaTime;
             }
         }
         else

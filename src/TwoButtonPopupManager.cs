@@ -107,23 +107,23 @@ public class TwoButtonPopupManager : PopupManager {
 			}else if(ui_type == "image"){
 				uiObject = new GameObject();
 				uiObject.layer = popupBodyPanel.gameObject.layer;
-				UITexture sprite = uiObject.AddComponent<UITexture>();
+				UITexture texture = uiObject.AddComponent<UITexture>();
 				if(ui["align"] == 0){
-					sprite.pivot = UIWidget.Pivot.Left;
+					texture.pivot = UIWidget.Pivot.Left;
 				}else if(ui["align"] == 2){
-					sprite.pivot = UIWidget.Pivot.Right;
+					texture.pivot = UIWidget.Pivot.Right;
 				}
-				sprite.width = width;
-				sprite.height = height;
+				texture.width = width;
+				texture.height = height;
 				// High depth keeps downloaded images above the other widgets of the body.
-				sprite.depth = 10002;
+				texture.depth = 10002;
 				uiObject.transform.parent = popupBodyPanel;
 				uiObject.transform.localScale = new Vector3(1f, 1f, 1f);
 				uiObject.transform.localPosition = new Vector3(x, y);
 				
 				string imageUrl = (string)ui["data"];
 				// The image loads asynchronously; the texture stays empty until the download ends.
-				StartCoroutine(ImageLoader.loadImage(sprite, imageUrl));
+				StartCoroutine(ImageLoader.loadImage(texture, imageUrl));
 			}
 		}
 	}

@@ -23,11 +23,11 @@ public class ZoomCamera : MonoBehaviour {
 	void Update()
 	{
 		if (_thisCamera.orthographicSize != _to) {
-			var changeElapsed = (Time.time - _changeStartedAt) / _duration;
-			_thisCamera.orthographicSize = Mathf.Lerp (_from, _to, changeElapsed);
+			var progress = (Time.time - _changeStartedAt) / _duration;
+			_thisCamera.orthographicSize = Mathf.Lerp (_from, _to, progress);
 
 			// Snaps to the exact target so the inequality check above stops the update.
-			if (changeElapsed >= 1) {
+			if (progress >= 1) {
 				_thisCamera.orthographicSize = _to;
 				_from = _to;
 			}

@@ -153,9 +153,9 @@ public class DecorationTests
 		for (int frame = 1; frame <= 101; frame++) {
 			Host.Step(0.02f);
 			if (frame == 50 || frame == 75 || frame == 100) {
-				var num = frame == 50 ? 50 : 100 - frame;
-				Assert.All(controller.particleSystems, p => Assert.Equal(num / 2, p.maxParticles));
-				Assert.All(controller.particleSystems, p => Assert.Equal(num / 50f, p.startColor.a));
+				var intensity = frame == 50 ? 50 : 100 - frame;
+				Assert.All(controller.particleSystems, p => Assert.Equal(intensity / 2, p.maxParticles));
+				Assert.All(controller.particleSystems, p => Assert.Equal(intensity / 50f, p.startColor.a));
 			}
 		}
 		Assert.False(snow.activeSelf);
