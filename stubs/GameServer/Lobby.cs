@@ -250,11 +250,11 @@ namespace GameServer
 				o["defaultSateCount"] = DefaultSates[i]; o["maxSateCount"] = MaxSates[i]; o["nextSateCount"] = NextSates[i];
 				o["fastTime"] = (long)FastTime[i]; o["slowTime"] = (long)SlowTime[i];
 				o["changeInterval"] = ChangeInterval[i];
-				if (ChangeInterval[i] < 0) o["randomIntervals"] = Array(RandomIntervals);
+				if (ChangeInterval[i] < 0) o["randomIntervals"] = ToBSONArray(RandomIntervals);
 				o["timeout"] = Timeout[i];
 				o["clockwise"] = i % 2 == 0;
 				o["changeDirection"] = ChangeDirection[i];
-				if (ChangeDirection[i] < 0) o["randomDirections"] = Array(RandomDirections);
+				if (ChangeDirection[i] < 0) o["randomDirections"] = ToBSONArray(RandomDirections);
 				orbits.Add(o);
 			}
 			var g = new BSONObject();
@@ -262,7 +262,7 @@ namespace GameServer
 			return g;
 		}
 
-		static BSONArray Array(int[] values)
+		static BSONArray ToBSONArray(int[] values)
 		{
 			var a = new BSONArray();
 			foreach (int v in values) a.Add(v);
