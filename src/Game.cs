@@ -375,8 +375,7 @@ public class Game : Peldaro.MonoBehaviour
     /// </summary>
     void Update()
     {
-		var state = PeldaroNetwork.peldaroPeer.State;
-		switch (state) {
+		switch (PeldaroNetwork.peldaroPeer.State) {
         case Peldaro.PeerState.StartedGame:
             HandleOrbitBaseDelayedMessages();
             HandleTimeBaseDelayedMessages();
@@ -864,7 +863,7 @@ public class Game : Peldaro.MonoBehaviour
             for (int j=0;j<orbitInfo.defaultSateCount;j++) {
                 // init sate
                 var neutralSateId = GameManager.GetNeutralSateId();
-                var pos = GameUtils.GetPosition((float)(iv * j), orbitInfo.radius);
+                var pos = GameUtils.GetPosition(iv * j, orbitInfo.radius);
                 var sateGo = InitSatellite(i, neutralSateId, false, GameObject.Find("Center" + i).transform, pos);
                 var sate = sateGo.GetComponent<Satellite>();
                 sate.OnOrbit(true);

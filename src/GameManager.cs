@@ -284,12 +284,10 @@ public static class GameManager
 	{
 		if (_mySlotSateGos.Count > 0)
 		{
-			GameObject go = GetFirstMySateOnSlot();
-			int orbitIndex = go.GetComponent<Satellite>().OrbitIndex;
+			int orbitIndex = GetFirstMySateOnSlot().GetComponent<Satellite>().OrbitIndex;
 			for (int j = 0; j < _mySlotSateGos.Count; j++)
 			{
-				GameObject sateGo1 = _mySlotSateGos[j];
-				Satellite sate = sateGo1.GetComponent<Satellite>();
+				Satellite sate = _mySlotSateGos[j].GetComponent<Satellite>();
 				if (ShowableSateOnSlot(orbitIndex, j))
 				{
 					sate.Show();
@@ -307,12 +305,10 @@ public static class GameManager
 	{
 		if (_oppSlotSateGos.Count > 0)
 		{
-			GameObject go = GetFirstOppSateOnSlot();
-			int orbitIndex = go.GetComponent<Satellite>().OrbitIndex;
+			int orbitIndex = GetFirstOppSateOnSlot().GetComponent<Satellite>().OrbitIndex;
 			for (int j = 0; j < _oppSlotSateGos.Count; j++)
 			{
-				GameObject sateGo1 = _oppSlotSateGos[j];
-				Satellite sate = sateGo1.GetComponent<Satellite>();
+				Satellite sate = _oppSlotSateGos[j].GetComponent<Satellite>();
 				if (ShowableSateOnSlot(orbitIndex, j))
 				{
 					sate.Show();
@@ -884,7 +880,7 @@ public static class GameManager
 
 	public static Vector3 GetTargetPosition(bool mine, int orbitIndex)
 	{
-		bool south = (mine && MyPositionSouth || !mine && OppPositionSouth) ? true : false;
+		bool south = mine && MyPositionSouth || !mine && OppPositionSouth;
 		float y = south ? (-1 * GetOrbitRadius(orbitIndex)) : GetOrbitRadius(orbitIndex);
 		return new Vector3(0, y, 0);
 	}

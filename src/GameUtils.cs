@@ -131,7 +131,7 @@ public class GameUtils {
 		int offsetX = UnityEngine.Random.Range ((int)(-rect.x) / 2, (int)rect.x / 2);
 		int offsetY = UnityEngine.Random.Range ((int)(-rect.y) / 2, (int)rect.y / 2);
 
-		Vector3 pos = new Vector3 ((float)offsetX, (float)offsetY, 0f);
+		Vector3 pos = new Vector3 (offsetX, offsetY, 0f);
 
 		particle.transform.parent = parent;
 		particle.transform.localScale = Vector3.one;
@@ -143,14 +143,14 @@ public class GameUtils {
 		int offsetX = UnityEngine.Random.Range ((int)(-rect.x) / 2, (int)rect.x / 2);
 		int offsetY = UnityEngine.Random.Range ((int)(rect.y / 2 - 20f), (int)rect.y / 2);
 
-		Vector3 startPos = new Vector3 ((float)offsetX, (float)offsetY, 0f);
-		Vector3 endPos = new Vector3 ((float)UnityEngine.Random.Range (offsetX - 20, offsetX + 20), -rect.y / 2, 0f);
+		Vector3 startPos = new Vector3 (offsetX, offsetY, 0f);
+		Vector3 endPos = new Vector3 (UnityEngine.Random.Range (offsetX - 20, offsetX + 20), -rect.y / 2, 0f);
 
 		particle.transform.parent = parent;
 		particle.transform.localScale = Vector3.one;
 		particle.transform.localPosition = startPos;
 
-		PeldaroTweenManager.tweenPosition (particle, (float)UnityEngine.Random.Range (3, 5), UITweener.Method.Linear, endPos, callback);
+		PeldaroTweenManager.tweenPosition (particle, UnityEngine.Random.Range (3, 5), UITweener.Method.Linear, endPos, callback);
 	}
 
 	public static void GenCloudParticle(Transform parent, GameObject particle, Vector2 rect, EventDelegate callback)
@@ -158,14 +158,14 @@ public class GameUtils {
 		int offsetX = UnityEngine.Random.Range ((int)(-rect.x) / 2 - 20, (int)(-rect.x) / 2);
 		int offsetY = UnityEngine.Random.Range (0, (int)rect.y / 2);
 
-		Vector3 startPos = new Vector3 ((float)offsetX, (float)offsetY, 0f);
-		Vector3 endPos = new Vector3 (rect.x / 2, (float)offsetY, 0f);
+		Vector3 startPos = new Vector3 (offsetX, offsetY, 0f);
+		Vector3 endPos = new Vector3 (rect.x / 2, offsetY, 0f);
 
 		particle.transform.parent = parent;
 		particle.transform.localScale = Vector3.one;
 		particle.transform.localPosition = startPos;
 
-		PeldaroTweenManager.tweenPosition (particle, (float)UnityEngine.Random.Range (3, 5), UITweener.Method.Linear, endPos, callback);
+		PeldaroTweenManager.tweenPosition (particle, UnityEngine.Random.Range (3, 5), UITweener.Method.Linear, endPos, callback);
 	}
 
     /// <summary>
@@ -181,9 +181,7 @@ public class GameUtils {
 			var p1Angle = SignedAngle (new Vector3 (0f, radius, 0), p1);
 			var centerAngle = p1Angle + (angle / 2.0f);
 
-			var point = GetPosition (centerAngle, radius);
-
-			return point;
+			return GetPosition (centerAngle, radius);
 		} else {
 			return Vector3.zero;
 		}
@@ -212,8 +210,7 @@ public class GameUtils {
 				break;
 			}
 
-			var point = GetPosition(p1Angle, radius);
-			result.Add(point);
+			result.Add(GetPosition(p1Angle, radius));
 		}
 
 		return result;

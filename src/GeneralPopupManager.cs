@@ -104,7 +104,7 @@ public class GeneralPopupManager : PopupManager {
 	{
 		Debug.Log ("CloseAndCallback : " + callback);
 		if(callback != null) {
-			Debug.Log ("CloseAndCallback:" + (object)callback);
+			Debug.Log ("CloseAndCallback:" + callback);
 			PeldaroTweenManager.tweenDelayedJob (this._delayJobCallback, 0.1f, callback);
 		}
 		gameObject.SetActive (false);

@@ -229,10 +229,9 @@ public class ItemShopManager : PopupManager {
 	/// restart.
 	/// </summary>
 	void OnWatchAd(BSONObject obj) {
-		string itemCode = (string)obj["itemCode"];
-		int ic = int.Parse(itemCode);
+		int itemCode = int.Parse((string)obj["itemCode"]);
 		string code = string.Empty;
-		if (ic == 201) {
+		if (itemCode == 201) {
 			code = "Time";
 			didUpdateAdResultForPlusTime = true;
 			lastWatchedAtForItemTime = GameUtils.Timestamp_second_Since2015();
@@ -241,7 +240,7 @@ public class ItemShopManager : PopupManager {
 			PlayerPrefs.SetString("watchedAtForItemTime", lastWatchedAtForItemTime.ToString("R", CultureInfo.InvariantCulture));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.PlusTime);
 		}
-		else if (ic == 200) {
+		else if (itemCode == 200) {
 			code = "Slow";
 			didUpdateAdResultForSlowOrbit = true;
 			lastWatchedAtForItemSlow = GameUtils.Timestamp_second_Since2015();
@@ -389,8 +388,7 @@ public class ItemShopManager : PopupManager {
 			// cooldown never exceeds one hour.
 			double diff = _regenFreeItemTime - currentTimestamp + lastWatchedAtForItemSlow;
 			TimeSpan ts = TimeSpan.FromSeconds(diff);
-			string newTime = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
-			FreeItemSlowButtonLabel.text = newTime;
+			FreeItemSlowButtonLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
 		}
 		if (lastWatchedAtForItemTime + _regenFreeItemTime < currentTimestamp) {
 			NGUITools.SetActive (FreeItemTimeButton, true);
@@ -404,8 +402,7 @@ public class ItemShopManager : PopupManager {
 			}
 			double diff = (lastWatchedAtForItemTime + _regenFreeItemTime) - currentTimestamp;
 			TimeSpan ts = TimeSpan.FromSeconds(diff);
-			string newTime = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
-			FreeItemTimeButtonLabel.text = newTime;
+			FreeItemTimeButtonLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
 		}
 	} // end of UpdateFreeButtons
 

@@ -73,8 +73,7 @@ public class Login : Peldaro.MonoBehaviour
             break;
         }
 
-        WWW wwwWindow = new WWW(url);
-        StartCoroutine(parseMasterInfo(wwwWindow));
+        StartCoroutine(parseMasterInfo(new WWW(url)));
     }
 
     private System.Collections.IEnumerator parseMasterInfo(WWW res)
@@ -96,14 +95,14 @@ public class Login : Peldaro.MonoBehaviour
                 if (!_ignoreNoticeFlag) yield break;
             }
 
-            PeldaroNetwork.LobbyServerIpAddress = (string)json["ipAddress"];
+            PeldaroNetwork.LobbyServerIpAddress = json["ipAddress"];
             // The port comes as a string in the JSON and is converted; a non-number throws.
             PeldaroNetwork.LobbyServerPort = System.Convert.ToInt32((string)json["sslPort"]);
 
             var storeUrl = (string)json["storeUrl"];
 
             // A build older than minVersion is sent to the store; otherwise login starts.
-            if(!CompareAppVersion((string)json["minVersion"], new TrackedBundleVersion().current.version))
+            if(!CompareAppVersion(json["minVersion"], new TrackedBundleVersion().current.version))
             {
                 Debug.Log("Min version is bigger than current");
 

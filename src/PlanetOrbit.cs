@@ -197,9 +197,7 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 		// Linear speed along the circle. Example: radius 100 and 10 seconds per circle give about
 		// 62.8 units per second.
 		float circleLength = 2.0f * Mathf.PI * Radius;
-		float speed = circleLength / _timePerCircle;
-
-		return speed;
+		return circleLength / _timePerCircle;
 	}
 
 	public void Run()
@@ -669,10 +667,9 @@ public class PlanetOrbit : Peldaro.MonoBehaviour {
 	/// <returns>튜플</returns>
 	public List<float> GetTimesAtPosition(Vector3 point, int requiredCount, bool south)
 	{
-		List<float> ret = GameUtils.GetTimesAtPosition(point, Radius, _runningTime, _thisTransform.localRotation.eulerAngles.z,
+		return GameUtils.GetTimesAtPosition(point, Radius, _runningTime, _thisTransform.localRotation.eulerAngles.z,
 			_useFastTime, Clockwise, ChangeDirection, _randomDirectionIndex, RandomDirections, ChangeInterval, _randomIntervalIndex, RandomIntervals,
 			_changeSpeedCount, _changeDirectionCount, FastTime, SlowTime, requiredCount, Index, south);
-		return ret;
 	}
 
 	/// <summary>

@@ -109,10 +109,9 @@ public class RematchPopupManager : PopupManager
 	// accept
 	public void Onbutton1()
 	{
-		PeerState state = PeldaroNetwork.peldaroPeer.State;
 		// Only answers while the peer is still in the invited state, so a second tap or a
 		// cancelled invite is ignored.
-		if (state != PeerState.Invited) {
+		if (PeldaroNetwork.peldaroPeer.State != PeerState.Invited) {
 			return;
 		}
 
@@ -169,12 +168,10 @@ public class RematchPopupManager : PopupManager
 			return;
 		}
 		
-		bool isAccept = (bool)obj ["accept"];
-		if ( isAccept ) {
+		if ( (bool)obj ["accept"] ) {
 			Debug.Log ("Accepted. Connecting");
 
-			bool isAi = obj["ai"].boolValue;
-			if ( isAi == true ) {
+			if ( obj["ai"].boolValue ) {
 				GameManager.gameType = GameType.AI;	
 			}else{
 				GameManager.gameType = GameType.PvP;

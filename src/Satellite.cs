@@ -150,7 +150,7 @@ public class Satellite : Peldaro.MonoBehaviour
 
 				// Oops from AddSate means the placement failed; an unbeatable ball still counts it
 				// as Good.
-				bool success = (_lastType == GameDistanceParticleType.Oops) ? false : true;
+				bool success = _lastType != GameDistanceParticleType.Oops;
 				if (!success) {
 					if (_unbeatable) {
 						Debug.Log ("OnOrbit crash but unbeatable");
