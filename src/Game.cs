@@ -498,7 +498,7 @@ public class Game : Peldaro.MonoBehaviour
     {
         BSONObject gameOverObj = new BSONObject();
         gameOverObj["winnerId"] = 0;
-        gameOverObj["type"] = 6;
+        gameOverObj["type"] = (int)GameOverType.DisconnectMe;
         gameOverObj["rewardCoin"] = 0;
         BSONObject userObj = new BSONObject();
         userObj["id"] = PeldaroNetwork.userId;
@@ -523,9 +523,9 @@ public class Game : Peldaro.MonoBehaviour
         int status = (int)obj["status"];
         Debug.LogError("OnError: " + status);
         // Status -4 means the stored id was rejected, so the player must log in again.
-        if (status == -4) { // invalid peldaro id
+        if (status == (int)Peldaro.CommandStatus.userNotLoggedIn) { // invalid peldaro id
             MoveToLogin();
-        } else if (status == -400) { //PeldaroStatusCodes.InvalidRequest
+        } else if (status == (int)Peldaro.CommandStatus.GameServerNotFound) {
             if (GameManager.gameState == GameState.SearchingGame) {
                 popupManager.showNoButtonPopup("Game server is not available for a while.\n Try again later, please.",3f, null);
                 if (PeldaroNetwork.CancelGame()) {
@@ -714,7 +714,7 @@ public class Game : Peldaro.MonoBehaviour
             if (go) {
                 var delegator = new EventDelegate(this, "CallbackDestroy");
                 delegator.parameters[0].value = go;
-                go.GetComponent<UISprite>().depth = 12;
+                go.GetComponent<UISprite>().depth = (int)GameDepth.GetItem;
                 PeldaroTweenManager.tweenScale(go, 0.8f, UITweener.Method.EaseInOut, new Vector3(1.91f,1.91f,1.91f), delegator);
                 if (orbitIndex>=0)
                    GameManager.RemoveItem(orbitIndex, itemIndex);
@@ -930,7 +930,7 @@ public class Game : Peldaro.MonoBehaviour
         itemGo.transform.localPosition = point;
         itemGo.name = "Item" + itemIndex.ToString();
         UISprite spt = itemGo.GetComponent<UISprite>();
-        spt.depth = 10;
+        spt.depth = (int)GameDepth.Item;
         Item item = itemGo.GetComponent<Item>();
         item.Index = itemIndex;
         item.Type = type;
@@ -1011,7 +1011,7 @@ public class Game : Peldaro.MonoBehaviour
         var sateSpt = sate.GetComponent<UISprite>();
         var orbitInfo = GameManager.GetOrbitInfo(orbitIndex);
         sateSpt.color = GameUtils.GetSateColor(mine, orbitInfo.radius);
-        sateSpt.depth = 11;
+        sateSpt.depth = (int)GameDepth.Satelliste;
         Satellite satellite = sate.GetComponent<Satellite>();
         satellite.OrbitIndex = orbitIndex;
         satellite.SateIndex = sateIndex;
@@ -1580,7 +1580,7 @@ public class Game : Peldaro.MonoBehaviour
                 oppOrbitIndex: oppOrbitIndex,
                 destroyedObjects : GameManager.GetDestroyedObjects(),
                 additionalSates: additionalSates,
-                gameOverType : endGame ? GameOverType.Failure : (GameOverType)(-1));
+                gameOverType : endGame ? GameOverType.Failure : GameOverType.None);
             GameManager.ClearDestroyedObjects();
         }
     }

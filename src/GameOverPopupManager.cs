@@ -151,9 +151,9 @@ public class GameOverPopupManager : PopupManager {
 		// Codes other than 200 and 201 show nothing.
 		int itemCodeInt = int.Parse (itemCode);
 		string itemName = string.Empty;
-		if (itemCodeInt == 201) {
+		if (itemCodeInt == (int)GameItemCode.PlusTime) {
 			this.popupManager.showCongratsPopup (GameItemTypes.PlusTime);
-		} else if (itemCodeInt == 200) {
+		} else if (itemCodeInt == (int)GameItemCode.SlowOrbit) {
 			itemName = "Slow";
 			this.popupManager.showCongratsPopup (GameItemTypes.SlowOrbit);
 		}

@@ -231,7 +231,7 @@ public class ItemShopManager : PopupManager {
 	void OnWatchAd(BSONObject obj) {
 		int itemCode = int.Parse((string)obj["itemCode"]);
 		string code = string.Empty;
-		if (itemCode == 201) {
+		if (itemCode == (int)GameItemCode.PlusTime) {
 			code = "Time";
 			didUpdateAdResultForPlusTime = true;
 			lastWatchedAtForItemTime = GameUtils.Timestamp_second_Since2015();
@@ -240,7 +240,7 @@ public class ItemShopManager : PopupManager {
 			PlayerPrefs.SetString("watchedAtForItemTime", lastWatchedAtForItemTime.ToString("R", CultureInfo.InvariantCulture));
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.PlusTime);
 		}
-		else if (itemCode == 200) {
+		else if (itemCode == (int)GameItemCode.SlowOrbit) {
 			code = "Slow";
 			didUpdateAdResultForSlowOrbit = true;
 			lastWatchedAtForItemSlow = GameUtils.Timestamp_second_Since2015();
@@ -473,13 +473,13 @@ public class ItemShopManager : PopupManager {
 	public void OnBuyItem (BSONObject obj) {
 		didReceivePurchaseResult = true;
 		int status = (int)obj["status"];
-		if(status == 0) {
+		if(status == (int)CommandStatus.success) {
 			//Should delete data
 			String transactionId = (string)(obj.ContainsKey("transactionId") ? obj["transactionId"] : obj["orderId"]);
 			PeldaroStoreManager.deletePendingTransaction(transactionId);
 			lobbyPopupManager.showNoButtonPopup("Thank you for purchasing.", 3f, null);
 		}
-		else  if(status == -301) {
+		else  if(status == (int)CommandStatus.FinishedTransaction) {
 			if(obj.ContainsKey("transactionId") || obj.ContainsKey("orderId")) {
 				String transactionId = (string)(obj.ContainsKey("transactionId") ? obj["transactionId"] : obj["orderId"]);
 				PeldaroStoreManager.deletePendingTransaction(transactionId);

@@ -60,9 +60,9 @@ public class MoveComet : MonoBehaviour
         transform.localPosition = startPos;
 
         var diff = endPos - startPos;
-        // 57.29578 turns radians into degrees. The 90-degree offset points the sprite's up axis
+        // Rad2Deg turns radians into degrees. The 90-degree offset points the sprite's up axis
         // along the flight path.
-        var angle = Mathf.Atan2(diff.y, diff.x)*57.29578f - 90f;
+        var angle = Mathf.Atan2(diff.y, diff.x)*Mathf.Rad2Deg - 90f;
         transform.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
     }
 
