@@ -145,7 +145,7 @@ public class EffectPopupManager : Peldaro.MonoBehaviour {
 		PeldaroTweenManager.tweenDelayedJob(this.PopupGo, effectTime, callback);
 	}
 
-#region Callback Deletages
+#region Callback Delegates
 	private void CallbackClosePopup() {
 		NGUITools.SetActive(this.gameObject, false);
 	}

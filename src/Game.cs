@@ -1090,7 +1090,7 @@ public class Game : Peldaro.MonoBehaviour
 		GameManager.MyTurnForColor = true;
         var sateGo = GameManager.GetFirstMySateOnSlot();
         var sate = sateGo.GetComponent<Satellite>();
-        sate.IsTrigger(true);
+        sate.SetTrigger(true);
 
         PeldaroTweenManager.tweenAlpha(_myProfileAlphaGo, 0.2f, 0, 1, null);
         PeldaroTweenManager.tweenColor(_myProfileBackgroundGo, 0.2f, 0, _myProfileBackgroundGo.GetComponent<UISprite>().color, GameUtils.GetProfileBGColor(true), null);
@@ -1389,7 +1389,7 @@ public class Game : Peldaro.MonoBehaviour
             // The crashed satellite is kept with its trigger off until the next StartTurn removes
             // it.
             _crashedMySatellite = GameManager.GetFirstMySateOnSlot();
-            _crashedMySatellite.GetComponent<Satellite>().IsTrigger(false);
+            _crashedMySatellite.GetComponent<Satellite>().SetTrigger(false);
             if (!timeout) {
                 _gameCameraZoomer.ZoomIn();
             }

@@ -150,11 +150,9 @@ public class GameOverPopupManager : PopupManager {
 		// The server sends the item code as a string; a non-numeric value throws FormatException.
 		// Codes other than 200 and 201 show nothing.
 		int itemCodeInt = int.Parse (itemCode);
-		string itemName = string.Empty;
 		if (itemCodeInt == (int)GameItemCode.PlusTime) {
 			this.popupManager.showCongratsPopup (GameItemTypes.PlusTime);
 		} else if (itemCodeInt == (int)GameItemCode.SlowOrbit) {
-			itemName = "Slow";
 			this.popupManager.showCongratsPopup (GameItemTypes.SlowOrbit);
 		}
 	}

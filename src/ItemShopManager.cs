@@ -230,9 +230,7 @@ public class ItemShopManager : PopupManager {
 	/// </summary>
 	void OnWatchAd(BSONObject obj) {
 		int itemCode = int.Parse((string)obj["itemCode"]);
-		string code = string.Empty;
 		if (itemCode == (int)GameItemCode.PlusTime) {
-			code = "Time";
 			didUpdateAdResultForPlusTime = true;
 			lastWatchedAtForItemTime = GameUtils.Timestamp_second_Since2015();
 			// Saved as text in the invariant culture, as a float would round the seconds since 2015 by
@@ -241,7 +239,6 @@ public class ItemShopManager : PopupManager {
 			lobbyPopupManager.showCongratsPopup(GameItemTypes.PlusTime);
 		}
 		else if (itemCode == (int)GameItemCode.SlowOrbit) {
-			code = "Slow";
 			didUpdateAdResultForSlowOrbit = true;
 			lastWatchedAtForItemSlow = GameUtils.Timestamp_second_Since2015();
 			PlayerPrefs.SetString("watchedAtForItemSlow", lastWatchedAtForItemSlow.ToString("R", CultureInfo.InvariantCulture));

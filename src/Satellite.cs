@@ -172,7 +172,7 @@ public class Satellite : Peldaro.MonoBehaviour
 		}
 	}
 
-	public void IsTrigger(bool on) {
+	public void SetTrigger(bool on) {
 		if (on) {
 			_thisCollider.isTrigger = true;
 			_thisCollider.enabled = true;
